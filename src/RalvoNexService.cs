@@ -5,7 +5,6 @@ using System.Data.Odbc;
 using System.Linq;
 using System.Text;
 using WelbelioDataTransfer;
-using RalvoNex.atom;
 using Logger;
 using Newtonsoft.Json;
 

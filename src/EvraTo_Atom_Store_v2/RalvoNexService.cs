@@ -16,35 +16,6 @@ namespace RalvoNex
     public partial class RalvoNexService
     {
         /// <summary>
-        /// Serwer do którego podłączona jest aplikacja.
-        /// </summary>
-        public string ServerName;
-        /// <summary>
-        /// Użytkownik używany do połączenia z bazą danych.
-        /// </summary>
-        public string UserID;
-        /// <summary>
-        /// Hasło używane do połączenia z bazą danych.
-        /// </summary>
-        public string Password;
-        /// <summary>
-        /// Baza danych do której nastąpi połączenie.
-        /// </summary>
-        public string Database;
-        /// <summary>
-        /// Baza danych konfiguracyjna.
-        /// </summary>
-        public string DatabaseConfiguration;
-        /// <summary>
-        /// Czy do połączenia wykorzystywane uwierzytelnienie systemowe.
-        /// </summary>
-        public bool TrustedConnection;
-
-        public static readonly Logger.ILog logger = Logger.LogManager.GetLogger(
-        System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
-
-
-        /// <summary>
         /// Dodaj magazyn
         /// </summary>
         /// <param name="operatorId">Id operatora</param>

@@ -10,7 +10,6 @@ using System.Security.Cryptography;
 using System.Data.SqlClient;
 using Logger;
 using RalvoNex.Custom_Objects;
-using WelbelioInterface;
 
 namespace RalvoNex
 {

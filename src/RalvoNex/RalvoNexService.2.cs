@@ -1,7 +1,6 @@
-using AlpolDataTransfer;
+using WelbelioDataTransfer;
 using AlpolInterface;
 using RalvoNex.Custom_Objects;
-using AlpolWorkflow;
 using Logger;
 using System;
 using System.Collections.Generic;

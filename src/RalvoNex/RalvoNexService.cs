@@ -1,10 +1,6 @@
 using WelbelioDataTransfer;
 using RalvoNex.Custom_Objects;
-using LibA = WelbelioInterface.Permissions;
 using WelbelioWorkflow;
-using WelbelioWorkflow.Custom_Objects;
-using WelbelioWorkflow.Custom_Objects.Assist;
-using AtomDataContract;
 using Logger;
 using log4net;
 using System;
@@ -13,7 +9,6 @@ using System.Data;
 using System.Data.Odbc;
 using System.Linq;
 using System.Text;
-using WelbelioDataTransfer.Enums;
 using System.Data.SqlClient;
 
 namespace RalvoNex

@@ -1,4 +1,4 @@
-using AlpolDataTransfer;
+using WelbelioDataTransfer;
 using Logger;
 using System;
 using System.Collections.Generic;
@@ -560,7 +560,7 @@ namespace RalvoNex
             return dataRow.Table.Columns.Contains(colName) ? dataRow[colName].ToString() : string.Empty;
         }
 
-        private StringBuilder getWherePart_DAB_NazwaPliku_FOTO(bool notLike)
+        private StringBuilder getWherePart_DAB_NazwaPliku_FOTO(bool notLike = false)
         {
             string nt = string.Empty;
             string condition;

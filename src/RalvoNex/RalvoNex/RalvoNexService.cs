@@ -11,20 +11,8 @@ using System.Xml.Linq;
 
 namespace RalvoNex
 {
-    public class RalvoNexService
+    public partial class RalvoNexService
     {
-        public string ServerName;
-
-        public string UserID;
-
-        public string Password;
-
-        public string Database;
-
-        public string DatabaseConfiguration;
-
-        public bool TrustedConnection;
-
         public XDocument DataTableToCustomerXml(DataTable customerDT, DataTable customerAttributeDT, DataTable customerAccountsDT)
         {
             XDocument doc = new XDocument(new XDeclaration("1.0", "utf-8", null));

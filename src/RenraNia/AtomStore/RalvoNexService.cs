@@ -47,7 +47,7 @@ namespace RalvoNex
                 DateTime dtStart = DateTime.Now;
                 System.Console.WriteLine(DateTime.Now.ToString() + " Pobieranie promocji...");
                 DataTable promotions;
-                using (AlpolDataTransfer.AdtOdbc2 adt = new AlpolDataTransfer.AdtOdbc2())
+                using (WelbelioDataTransfer.AdtOdbc2 adt = new WelbelioDataTransfer.AdtOdbc2())
                 {
                     adt.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
                     StringBuilder sb = new StringBuilder();

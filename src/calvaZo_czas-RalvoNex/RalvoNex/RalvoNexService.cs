@@ -8,10 +8,8 @@ using RalvoNex.Custom_Objects;
 using System.Linq;
 using Logger;
 using System.Data.Odbc;
-using Extensions;
 using System.Xml.Linq;
 using System.IO;
-using WelbelioWorkflow.Custom_Objects;
 using Newtonsoft.Json.Serialization;
 
 namespace RalvoNex

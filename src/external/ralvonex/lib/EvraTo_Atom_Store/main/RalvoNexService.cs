@@ -5,7 +5,6 @@ using System.Data.Odbc;
 using System.Linq;
 using System.Text;
 using Logger;
-using WelbelioInterface;
 using System.Collections.Generic;
 
 namespace RalvoNex
