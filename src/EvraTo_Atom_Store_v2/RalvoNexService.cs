@@ -305,7 +305,7 @@ WHERE
                                 doc = DataTableToCustomerListXml(resultPartialCopy);
                                 resultPartialCopy.Clear();
 
-                                StreamWriter sw = new StreamWriter(path + "\\" + fileNameOnly + "_" + fileIter + extension, false, new UTF8Encoding(false));
+                                StreamWriter sw = new StreamWriter(Path.Combine(path, fileNameOnly + "_" + fileIter + extension), false, new UTF8Encoding(false));
                                 doc.Save(sw);
                                 sw.Close();
 
@@ -319,7 +319,7 @@ WHERE
                         fileIter++;
 
                         doc = DataTableToCustomerListXml(resultPartialCopy);
-                        StreamWriter sw = new StreamWriter(path + "\\" + fileNameOnly + "_" + fileIter + extension, false, new UTF8Encoding(false));
+                        StreamWriter sw = new StreamWriter(Path.Combine(path, fileNameOnly + "_" + fileIter + extension), false, new UTF8Encoding(false));
                         doc.Save(sw);
                         sw.Close();
                     }
@@ -336,7 +336,7 @@ WHERE
             catch (Exception ex)
             {
                 logger.Error(ex);
-                var failPath = path + "\\" + fileNameOnly + "_" + GetOneWhenZero(fileIter) + extension;
+                var failPath = Path.Combine(path, fileNameOnly + "_" + GetOneWhenZero(fileIter) + extension);
                 SaveExceptionToFile(ex, failPath);
 
                 logger.Info("wyjątek podczas przetwarzania " + xmlString);

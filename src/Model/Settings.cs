@@ -175,7 +175,7 @@ namespace RalvoNex
 
         static Settings()
         {
-            string folderExe = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+            string folderExe = AppDomain.CurrentDomain.BaseDirectory;
             configFileName = Path.Combine(folderExe, configFileName);
             configFileNameSOAPClient = Path.Combine(folderExe, configFileNameSOAPClient);
         }

@@ -164,7 +164,7 @@ namespace RalvoNex
                             if (quantityCount >= xmlMaxItemsCount || i + 1 == quantityDt.Rows.Count)
                             {
                                 xmlFilesCount++;
-                                string saveAS = dir + "\\" + nameWithoutExtension + "_" + xmlFilesCount.ToString() + ex;
+                                string saveAS = Path.Combine(dir, nameWithoutExtension + "_" + xmlFilesCount.ToString() + ex);
                                 xml.Save(saveAS);
                                 xml = new XElement("Articles");
                                 quantityCount = 0;
@@ -175,7 +175,7 @@ namespace RalvoNex
                     if (xmlMaxItemsCount <= 0)
                     {
                         xmlFilesCount++;
-                        string saveAS = dir + "\\" + nameWithoutExtension + "_" + xmlFilesCount.ToString() + ex;
+                        string saveAS = Path.Combine(dir, nameWithoutExtension + "_" + xmlFilesCount.ToString() + ex);
                         xml.Save(saveAS);
                     }
                     Console.WriteLine($"{ DateTime.Now.ToString()} Zakończono generownaie stanów magazynowych dla artykułów...");
@@ -187,7 +187,7 @@ namespace RalvoNex
             {
                 logger.Error(ex1);
 
-                string saveAS = dir + "\\" + nameWithoutExtension + "_" + GetOneWhenZero(xmlFilesCount).ToString() + ex;
+                string saveAS = Path.Combine(dir, nameWithoutExtension + "_" + GetOneWhenZero(xmlFilesCount).ToString() + ex);
                 SaveExceptionToFile(ex1, saveAS);
 
                 Console.ForegroundColor = ConsoleColor.Red;
@@ -479,7 +479,7 @@ namespace RalvoNex
                             if (articleCount >= xmlMaxItemsCount || i + 1 == articleDT.Rows.Count)
                             {
                                 xmlFilesCount++;
-                                string saveAS = dir + "\\" + nameWithoutExtension + "_" + xmlFilesCount.ToString() + ex;
+                                string saveAS = Path.Combine(dir, nameWithoutExtension + "_" + xmlFilesCount.ToString() + ex);
 
                                 StreamWriter fs = new StreamWriter(saveAS, false, new UTF8Encoding(false));
                                 xmlDoc.Save(fs);
@@ -500,7 +500,7 @@ namespace RalvoNex
                     if (xmlMaxItemsCount <= 0)
                     {
                         xmlFilesCount++;
-                        string saveAS = dir + "\\" + nameWithoutExtension + "_" + xmlFilesCount.ToString() + ex;
+                        string saveAS = Path.Combine(dir, nameWithoutExtension + "_" + xmlFilesCount.ToString() + ex);
 
                         StreamWriter fs = new StreamWriter(saveAS, false, new UTF8Encoding(false));
                         xmlDoc.Save(fs);
@@ -519,7 +519,7 @@ namespace RalvoNex
             {
                 logger.Error(ex1);
 
-                string saveAS = dir + "\\" + nameWithoutExtension + "_" + GetOneWhenZero(xmlFilesCount).ToString() + ex;
+                string saveAS = Path.Combine(dir, nameWithoutExtension + "_" + GetOneWhenZero(xmlFilesCount).ToString() + ex);
                 SaveExceptionToFile(ex1, saveAS);
 
                 Console.WriteLine(Environment.NewLine + "Błąd: " + ex1.Message);

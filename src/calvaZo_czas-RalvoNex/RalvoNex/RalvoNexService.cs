@@ -664,7 +664,7 @@ namespace RalvoNex
                                  new XElement("IsNet", pt.Value),
                                  new XElement("Currency", CurrencyDic[pt.Key])))
                      );
-                    string fileName = saveToDirectory + "\\" + fileNameWithoutExtension + "_" + (xmlPrintPackageCount + 1) + extension;
+                    string fileName = Path.Combine(saveToDirectory, fileNameWithoutExtension + "_" + (xmlPrintPackageCount + 1) + extension);
                     xdoc.Save(fileName);
 
                 }
@@ -674,7 +674,7 @@ namespace RalvoNex
             catch (Exception ex)
             {
                 logger.Error(ex);
-                String fileName = saveToDirectory + "\\" + fileNameWithoutExtension + "_" + GetOneWhenZero(xmlPrintPackageCount + 1) + extension;
+                String fileName = Path.Combine(saveToDirectory, fileNameWithoutExtension + "_" + GetOneWhenZero(xmlPrintPackageCount + 1) + extension);
                 SaveExceptionToFile(ex, fileName);
                 Console.ForegroundColor = ConsoleColor.Red;
                 Console.WriteLine(Environment.NewLine + "Błąd: " + ex.Message + Environment.NewLine + ex.StackTrace);
