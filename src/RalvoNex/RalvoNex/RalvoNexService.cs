@@ -452,8 +452,7 @@ namespace RalvoNex
                     {
                         result.Append('%');
                     }
-
-                    if (char.IsNumber(c))
+                    else if (char.IsNumber(c))
                     {
                         result.Append(Convert.ToInt32(Char.GetNumericValue(c)));
                     }
