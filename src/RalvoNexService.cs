@@ -468,7 +468,11 @@ namespace RalvoNex
                 FROM 
                 	CDN.TwrJMZ WITH(NOLOCK)";
 
-               if (articleIds != null && articleIds.Count < 1000)
+               if (articleIds != null && articleIds.Count == 0)
+                {
+                    sqlQueryString += " WHERE 1 = 0"; //pusta lista towarow: bez wierszy
+                }
+               else if (articleIds != null && articleIds.Count < 1000)
                 {
                     sqlQueryString += $@" WHERE TwJZ_TwrID IN ({String.Join(",", articleIds.Select(n => n.ToString()).ToArray())})";
                 }

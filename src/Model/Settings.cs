@@ -212,7 +212,7 @@ namespace RalvoNex
             if (field == null)
                 throw new Exception(string.Format("Brak określonego ustawienia: {0}", name));
 
-            result = field.GetValue(null).ToString();
+            result = field.GetValue(null)?.ToString() ?? string.Empty;
 
             return result;
         }
@@ -484,6 +484,7 @@ namespace RalvoNex
             setConfigValueBool(doc, "SQLTrustedConnection", SQLTrustedConnection);
             setConfigValueBool(doc, "NetPrices", NetPrices);
             setConfigValueBool(doc, "AcceptRO", AcceptRO);
+            setConfigValueBool(doc, "AcceptInvoice", AcceptInvoice);
             setConfigValueString(doc, "CustomerMode", CustomerMode);
             setConfigValueBool(doc, "ArticleQuantityFromLastTwoDays", ArticleQuantityFromLastTwoDays);
 
@@ -682,7 +683,7 @@ namespace RalvoNex
             //[1: "marketplace", 2: "liczydlo"]
 
             List<string> stringList = new List<string>();
-            foreach (KeyValuePair<int, string> pair in dic)
+            foreach (KeyValuePair<int, string> pair in dic ?? new Dictionary<int, string>())
             {
                 stringList.Add(pair.Key.ToString() + ";" + pair.Value);
             }
@@ -735,6 +736,11 @@ namespace RalvoNex
 
         private static void setConfigValueListOfString(XDocument config, string key, List<string> newValue)
         {
+            if (newValue == null)
+            {
+                newValue = new List<string>(); //brak listy zapisujemy jako pusta liste
+            }
+
             //Pobranie
             var settingSectionAlreadyExists = config.Document.Descendants("setting").Where(p => p.Attribute("name").Value == key);
             //Istnieje już wpis w sekcji setting

@@ -436,11 +436,6 @@ namespace RalvoNex
                     sql.Append(" JOIN CDN.Magazyny Mag with(nolock)  ON mag.Mag_MagId = TwI_MagId ");
                 }
 
-                if (!String.IsNullOrWhiteSpace(ArticleQuantityIsZeroWithoutAttributeCode))
-                {
-                    sql.AppendFormat("LEFT OUTER JOIN CDN.TwrAtrybuty with(nolock) on TwA_TwrId = Twr_TwrId and @DeAId  = TwA_DeAId ");
-                }
-
                 if (includeRecipeStock)
                 {
                     if (useWarehouseFilter)
@@ -453,6 +448,11 @@ namespace RalvoNex
                         sql.Append(" AND Ilosci.TwI_MagId IS NULL ");
                         
                     }
+                }
+
+                if (!String.IsNullOrWhiteSpace(ArticleQuantityIsZeroWithoutAttributeCode))
+                {
+                    sql.AppendFormat("LEFT OUTER JOIN CDN.TwrAtrybuty with(nolock) on TwA_TwrId = Twr_TwrId and @DeAId  = TwA_DeAId ");
                 }
 
 

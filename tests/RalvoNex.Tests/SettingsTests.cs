@@ -62,17 +62,38 @@ namespace RalvoNex.Tests
         }
 
         [Fact]
+        public void SaveSettings_WithoutListEntriesInTheFile_StillWritesIt()
+        {
+            XDocument config = XDocument.Load(Settings.configFileName);
+            config.Descendants("setting")
+                .Where(p => p.Attribute("name").Value == "ArticleHiddenAttriubes" || p.Attribute("name").Value == "ArticlePriceListDic")
+                .Remove();
+            config.Save(Settings.configFileName);
+            Settings.loadSettings();
+            Settings.SQLServerName = "zapisany";
+
+            Settings.saveSettings();
+            Settings.loadSettings();
+
+            Assert.Equal("zapisany", Settings.SQLServerName);
+            Assert.Empty(Settings.ArticleHiddenAttriubes);
+            Assert.Empty(Settings.ArticlePriceListDic);
+        }
+
+        [Fact]
         public void SetSettings_AppliesAndSavesOnlyANewVersion()
         {
             SettingsSOAP settings = Settings.getSettingsSOAP();
             settings.SQLServerName = "nowy";
             settings.VersionHash = "wersja2";
+            settings.AcceptInvoice = true;
 
             Settings.setSettings(settings);
             Settings.loadSettings();
 
             Assert.Equal("nowy", Settings.SQLServerName);
             Assert.Equal("wersja2", Settings.VersionHash);
+            Assert.True(Settings.AcceptInvoice);
 
             settings.SQLServerName = "pominiety";
             Settings.setSettings(settings);
@@ -89,6 +110,7 @@ namespace RalvoNex.Tests
             Settings.loadSettings();
 
             Assert.Equal("12", Settings.getSpecificSetting("LastChangeXHours"));
+            Assert.Equal(string.Empty, Settings.getSpecificSetting("DefaultNotDetalPriceTypeId"));
 
             Exception exception = Assert.Throws<Exception>(() => Settings.setSpecificSetting("Nieznane", "1"));
             Assert.Equal("Brak określonego ustawienia: Nieznane", exception.Message);

@@ -383,11 +383,11 @@ namespace RalvoNex
                         #endregion
 
                         articleRow.Add(new XElement("producer", getString(dataRow, "producent")));
-                        articleRow.Add(new XElement("price", getString(dataRow, "cena_domyslna")));
+                        articleRow.Add(new XElement("price", getString(dataRow, "cena_domyslna").Replace(",", ".")));
                         articleRow.Add(new XElement("priceUnit", getString(dataRow, "cena_domyslna_waluta")));
                         articleRow.Add(new XElement("priceType", getString(dataRow, "cena_domyslna_typ")));
                         articleRow.Add(new XElement("vat", getString(dataRow, "vat").Replace(",", ".")));
-                        articleRow.Add(new XElement("weight", getString(dataRow, "waga")));
+                        articleRow.Add(new XElement("weight", getString(dataRow, "waga").Replace(",", ".")));
                         articleRow.Add(new XElement("weightUnit", getString(dataRow, "waga_jm")));
                         articleRow.Add(new XElement("deleted", getString(dataRow, "archiwalny")));
                         articleRow.Add(new XElement("mainUnit", getString(dataRow, "jedn_glowna")));
@@ -463,7 +463,7 @@ namespace RalvoNex
                             }
                         }
 
-                        articleRow.Add(new XElement("priority", getString(dataRow, priorityAttributeCode))); //dodaje priorytet ktory pobral sie w cn jako atrybut
+                        articleRow.Add(new XElement("priority", priorityAttributeCode)); //dodaje priorytet ktory pobral sie w cn jako atrybut
 
                         XElement relatedItemsElement = new XElement("relatedItems");
                         articleRow.Add(relatedItemsElement);

@@ -618,7 +618,7 @@ namespace RalvoNex
                                       from itemRow in groupedTable
                                       select new XElement("Value",
                                                      new XAttribute("Id", itemRow["PriceTypeId"].ToString().Trim()),
-                                                     itemRow.Field<decimal>("CurrencyValue").ToString()
+                                                     itemRow.Field<decimal>("CurrencyValue")
                                       )
                               );
 

@@ -45,7 +45,7 @@ namespace RalvoNex
                 {
                     sortBy = "Date";
                 }
-                sort = string.Format(" order by '{0}' {1} ", sortBy, descString);
+                sort = string.Format(" order by [{0}] {1} ", sortBy, descString);
             }
 
             string topString;
