@@ -1,638 +1,685 @@
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Data.Odbc;
-using System.Linq;
-using System.Text;
+using WelbelioWorkflow;
 using WelbelioDataTransfer;
+using System.Data;
+using RalvoNex.Custom_Objects;
+using System.Linq;
 using Logger;
-using Newtonsoft.Json;
+using System.Data.Odbc;
+using System.Xml.Linq;
+using System.IO;
+using Newtonsoft.Json.Serialization;
 
 namespace RalvoNex
 {
     public partial class RalvoNexService
     {
-        public Dictionary<int, string> getArticlePriceListDic()
+        public string ServerName = "";
+        public string UserID = "";
+        public string Password = "";
+        public string Database = "";
+        public string DatabaseConfiguration = "";
+        public bool TrustedConnection = true;
+        const char xlmNodeSpChar = '_';
+
+        public RalvoNexService(string serverName = "", string userID = "", string password = "", string database = "", bool trustedConnection = true, string databaseConfiguration = "")
         {
-            Dictionary<int, string> ret = null;
+            this.ServerName = serverName;
+            this.UserID = userID;
+            this.Password = password;
+            this.Database = database;
+            this.TrustedConnection = trustedConnection;
+            this.DatabaseConfiguration = databaseConfiguration;
+        }
 
-            var sqlQuery = new StringBuilder();
-            sqlQuery.AppendFormat($@"SELECT Dfc_Lp, Dfc_Nazwa FROM CDN.DefCeny");
-
-            using (AdtOdbc2 adt = new AdtOdbc2())
+        public int? GetGroupCurrentVersion()
+        {
+            string sql = "SELECT MAX(TwG_CzasModyfikacji) FROM   cdn.[TwrGrupy] WITH(NOLOCK) WHERE [TwG_GIDTyp] = -16";
+            using (AdtOdbc2 dtfn = new AdtOdbc2())
             {
-                adt.connect(
-                   ServerName, UserID, Password, Database, TrustedConnection);
-
-                DataTable dt = adt.getDataTable(sqlQuery.ToString());
-
-                if (dt.Rows.Count > 0)
+                try
                 {
-                    ret = dt.AsEnumerable().ToDictionary(
-                    row => row.Field<int>(0),
-                    row => row.Field<string>(1));
-
+                    dtfn.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
+                    return (int?)dtfn.getDataTable(sql).Rows[0].Field<int?>(0);
                 }
-
-                return ret;
-
-            }
-        }
-
-        public List<string> getWarehousesActiveSymbols()
-        {
-            var sqlQuery = new StringBuilder();
-
-            sqlQuery.AppendFormat($@"SELECT Mag_Symbol FROM CDN.Magazyny WHERE Mag_NieAktywny = 0");
-
-            using (AdtOdbc2 adt = new AdtOdbc2())
-            {
-               adt.connect(
-                   ServerName, UserID, Password, Database, TrustedConnection);
-
-                DataTable dt = adt.getDataTable(sqlQuery.ToString());
-
-                if (dt.Rows.Count > 0)
+                finally
                 {
-                   return dt.Select().Select(dr => dr.Field<string>(0)).ToList();
+                    dtfn.disconnect();
                 }
-                return null;
             }
         }
 
-        public int? getGroupGidNumerNullable(String sciezka)
+        public int? GetKntGroupCurrentVersion()
         {
-            var sqlQuery = new StringBuilder();
-
-            sqlQuery.AppendFormat($@"select top 1 GIDNumer from CDN.TwrGrupyView where Sciezka like ?");
-
-            using (AdtOdbc2 adt = new AdtOdbc2())
+            string sql = "SELECT COUNT(Gru_GruID) FROM CDN.Grupy WITH(NOLOCK) WHERE Gru_Typ = 31";
+            using (AdtOdbc2 dtfn = new AdtOdbc2())
             {
-                adt.connect(
-                    ServerName, UserID, Password, Database, TrustedConnection);
-                DataTable dt = adt.getDataTable(sqlQuery.ToString(),
-                    new List<OdbcParameter> { new OdbcParameter { ParameterName = "@Sciezka", Value = sciezka ?? string.Empty } });
-
-                if (dt.Rows.Count > 0)
+                try
                 {
-                    return dt.Rows[0].Field<int?>(0);
+                    dtfn.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
+                    return (int?)dtfn.getDataTable(sql).Rows[0].Field<int?>(0);
                 }
-
-                return null;
+                finally
+                {
+                    dtfn.disconnect();
+                }
             }
         }
 
-        public int getGroupGidNumer(String sciezka)
+        public DataTable GetGroup()
         {
-            return getGroupGidNumerNullable(sciezka) ?? 0;
-        }
-
-        public DataTable getArticleGroupsNameDT(string gidnumer)
-        {
-            return getArticleGroupsNameBaseDT(gidnumer);
-        }
-
-        public DataTable getArticleGroupsNameDT()
-        {
-            return getArticleGroupsNameBaseDT(null);
-        }
-
-        private DataTable getArticleGroupsNameBaseDT(string gidnumer)
-        {
-            var sqlOdbcParameters = new List<OdbcParameter>();
-            var sqlQueryString = string.Format($@"SELECT 
-                    Sciezka
-                    ,GIDNumer 
-                    ,TwG_GIDNumer AS 'id_towaru'
-                FROM 
-                    CDN.TwrGrupy WITH(NOLOCK)
-                    JOIN CDN.WELBELIO_fntwrgrupyatomstore() ON TwG_GrONumer = GIDNumer
-                WHERE 
-                    TwG_GIDTyp = 16 AND TwG_GrOTyp = -16");
-
-            if (!string.IsNullOrEmpty(gidnumer))
+            string sql = @"   SELECT TwG_GIDNumer Id, TwG_GrONumer ParentId,G.TwG_Kod Code ,TwG_Nazwa Name 
+                                FROM cdn.[TwrGrupy] G WITH(NOLOCK)
+                                WHERE G.[TwG_GIDTyp] = -16 AND TwG_TwGID !=0 ";
+            using (AdtOdbc2 dtfn = new AdtOdbc2())
             {
-                sqlQueryString += string.Format($@"and TwG_GIDNumer = ? ");
-                sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@GidNumer", Value = gidnumer });
-            }
-
-            using (AdtOdbc2 adt = new AdtOdbc2())
-            {
-                adt.connect(
-                   ServerName, UserID, Password, Database, TrustedConnection);
-
-                return adt.getDataTable(sqlQueryString, sqlOdbcParameters);
+                dtfn.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
+                return dtfn.getDataTable(sql);
             }
         }
 
-        public DataTable getArticlePhotosNameDT(int? lastModHour = null, string articleGroup = null, bool subArticleGroup = true, DateTime? lastSyncDate = null)
+        public DataTable GetKntGroup()
         {
-            var sqlQuery = new StringBuilder();
-            var sqlOdbcParameters = new List<OdbcParameter>();
-     
-            if (Settings.GetPhotoWithoutAtribute)
+            string sql = @"SELECT Gru_GruID, Gru_Nazwa, Gru_Opis FROM CDN.Grupy WITH(NOLOCK) WHERE Gru_Typ = 31";
+            using (AdtOdbc2 dtfn = new AdtOdbc2())
             {
-                sqlQuery.Append($@"select Twr_Kod as 'kod_towaru', '' as 'attribute_name', DAB_NazwaPliku as 'file_name',  DAB_DABID as 'file_id' from CDN.Towary ");
-                sqlQuery.Append($@"join [CDN].[DaneBinarneLinki] on DBL_TwrId = Twr_TwrId and DBL_Typ = 4 ");
-                sqlQuery.Append($@"join CDN.DaneBinarne on  DBL_DABID = DAB_DABID ");
+                dtfn.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
+                return dtfn.getDataTable(sql);
             }
+        }
+
+        public bool invoiceExists(int IdDoc)
+        {
+            try
+            {
+                using (AdtOdbc2 dtfn_about = new AdtOdbc2())
+                {
+                    dtfn_about.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
+                    string ssql = string.Format("Select count(*) from CDN.TraNag with(nolock) where TrN_TypDokumentu in (302, 320) and TrN_TrNID ={0}", IdDoc);
+                    DataTable aboutDT = dtfn_about.getDataTable(ssql);
+                    if (aboutDT != null)
+                        if ((int)aboutDT.Rows[0][0] == 1)
+                            return true;
+                        else
+                            return false;
+                    else
+                        return false;
+                }
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public int AddTask(Custom_Objects.Task task)
+        {
+            string sql = @"
+                DECLARE @taskDt TABLE(TaskId int)
+
+                INSERT INTO[WelbelioWF].[Task]
+                            (
+                            [ProcessActionId]                         
+                            ,[ProcessScheduleDate]                         
+                            ,[ProcessObjectId]
+                            ,[ProcessObjectTypeId]
+                            ,[ProcessObject2Id]
+                            ,[ProcessType2Id]
+                            ,[SystemUserId]
+                            ,[ExternalUsername] 
+                            ,[ProcessPriority])
+	                    OUTPUT INSERTED.Id INTO @taskDt(TaskId)
+                        VALUES
+                            ( 
+                              (Select Id FROM [WelbelioWF].[ProcessAction] WHERE ProcessModuleId = ? AND ActionCode = ?)
+                            , ? 
+                            , ?
+                            , ?
+                            , ?
+                            , ?
+                            , ?
+                            , ? 
+                            , ?)
+
+                SELECT TaskId FROM @taskDt";
+
+            List<OdbcParameter> parameters = new List<OdbcParameter>();
+            parameters.Add(new OdbcParameter("@ProcessModuleId", task.ProcessModuleId));
+            parameters.Add(new OdbcParameter("@ActionCode", task.ActionCode));
+            if (task.ProcessScheduleDate != null)
+                parameters.Add(new OdbcParameter("@ProcessScheduleDate", task.ProcessScheduleDate));
             else
+                parameters.Add(new OdbcParameter("@ProcessScheduleDate", DBNull.Value));
+            if (task.ProcessObjectId != null)
+                parameters.Add(new OdbcParameter("@ProcessObjectId", task.ProcessObjectId.Value));
+            else
+                parameters.Add(new OdbcParameter("@ProcessObjectId", DBNull.Value));
+            if (task.ProcessObjectTypeId != null)
+                parameters.Add(new OdbcParameter("@ProcessObjectTypeId", task.ProcessObjectTypeId.Value));
+            else
+                parameters.Add(new OdbcParameter("@ProcessObjectTypeId", DBNull.Value));
+            if (task.ProcessObject2Id != null)
+                parameters.Add(new OdbcParameter("@ProcessObject2Id", task.ProcessObject2Id.Value));
+            else
+                parameters.Add(new OdbcParameter("@ProcessObject2Id", DBNull.Value));
+            if (task.ProcessType2Id != null)
+                parameters.Add(new OdbcParameter("@ProcessType2Id", task.ProcessType2Id));
+            else
+                parameters.Add(new OdbcParameter("@ProcessType2Id", DBNull.Value));
+            if (task.SystemUserId != null)
+                parameters.Add(new OdbcParameter("@SystemUserId", task.SystemUserId.Value));
+            else
+                parameters.Add(new OdbcParameter("@SystemUserId", DBNull.Value));
+            if (!string.IsNullOrWhiteSpace(task.ExternalUsername))
+                parameters.Add(new OdbcParameter("@ExternalUsername", task.ExternalUsername));
+            else
+                parameters.Add(new OdbcParameter("@ExternalUsername", DBNull.Value));
+            parameters.Add(new OdbcParameter("@ProcessPriority", task.ProcessPriority));
+
+            using (AdtOdbc2 dtfn = new AdtOdbc2())
             {
-                sqlQuery.Append($@"select Twr_Kod as 'kod_towaru', DeA_Kod as 'attribute_name', DAB_NazwaPliku as 'file_name',  DAB_DABID as 'file_id' from CDN.Towary ");
-                sqlQuery.Append($@"join CDN.TwrAtrybuty on TwA_TwrId = Twr_TwrId ");
-                sqlQuery.Append($@"join CDN.DefAtrybuty on DeA_DeAId = TwA_DeAId ");
-                sqlQuery.Append($@"join CDN.DaneBinarne on DeA_Format=5 and TwA_DABID = DAB_DABID ");
-            }
+                dtfn.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
+                DataTable result = dtfn.getDataTable(sql, parameters);
 
-            bool andORwhere = true;
-            sqlQuery.Append($@"where ");
-            sqlQuery.Append(getWherePart_DAB_NazwaPliku_FOTO());
+                if (result == null || result.Rows.Count == 0)
+                    return -3;
 
-            if (articleGroup != null && !String.IsNullOrWhiteSpace(articleGroup) && !(articleGroup == "Grupa Główna" && subArticleGroup))
-            {
-                if (andORwhere)
-                {
-                    sqlQuery.Append($@" and ");
-                }
-                else
-                {
-                    sqlQuery.Append($@" where ");
-                    andORwhere = true;
-                }
-
-                sqlQuery.Append($@"twr_twrid in (select g.twg_gidnumer from cdn.twrgrupy g ");
-                sqlQuery.Append($@"left join CDN.TwrGrupyView on twg_grONumer=gidnumer ");
-                sqlQuery.Append($@"where [TwG_GIDTyp]=16 ");
-
-                if (subArticleGroup)
-                {
-                    sqlQuery.Append($@" and ( Sciezka like ? or Sciezka like ?) ");
-                    sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@ArticleGroup", Value = articleGroup });
-                    sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@ArticleSubGroup", Value = articleGroup + @"\%" });
-                }
-                else
-                {
-                    sqlQuery.Append($@" and Sciezka like ? ");
-                    sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@ArticleGroup", Value = articleGroup });
-                }
-
-                sqlQuery.Append($@"group by g.twg_gidnumer) ");
-
-                andORwhere = true;
-            }
-
-            if (lastModHour != null && lastModHour > 0)
-            {
-                if (andORwhere)
-                {
-                    sqlQuery.Append($@" and ");
-                }
-                else
-                {
-                    sqlQuery.Append($@" where ");
-                    andORwhere = true;
-                }
-
-                sqlQuery.Append($@"Datediff(hour,Twr_TS_Mod, getdate()) <= {lastModHour} ");
-            }
-
-            if (lastSyncDate != null)
-            {
-                if (andORwhere)
-                {
-                    sqlQuery.Append($" AND ");
-                }
-                else
-                {
-                    sqlQuery.Append($" where ");
-                    andORwhere = true;
-                }
-                sqlQuery.Append($" [Twr_TS_Mod] >= ? ");
-                sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@LastSyncDate", Value = (DateTime)lastSyncDate });
-            }
-
-            sqlQuery.Append("order by Twr_Kod, DAB_NazwaPliku ");
-
-            if (Settings.testMode_saveSqlQuery)
-            {
-                logger.Info($@"SqlQuery - getArticlePhotosNameDT: " + sqlQuery.ToString());
-            }
-
-            using (AdtOdbc2 adt = new AdtOdbc2())
-            {
-               adt.connect(
-                   ServerName, UserID, Password, Database, TrustedConnection);
-
-                return adt.getDataTable(sqlQuery.ToString(), sqlOdbcParameters);
+                return result.Rows[0].Field<int>("TaskId");
             }
         }
 
-        public DataTable getArticleZamiennikiDT(int? lastModHour = null, string articleGroup = null, bool subArticleGroup = true, DateTime? lastSyncDate = null)
+        public int AddPrinting(Custom_Objects.Printing printing)
         {
-            var sqlQuery = new StringBuilder();
-            var sqlOdbcParameters = new List<OdbcParameter>();
+            return WelbelioWorkflow.WelbelioWorkflowPrintService.Save(printing.PrintData, printing.ObjectId, printing.ObjectTypeId, printing.Object2Id, printing.ObjectType2Id, printing.ModuleId, printing.FileName, DateTime.Now, printing.PrintingType, printing.CopiesNo, false, printing.ExternalPrinterName);
+        }
 
-            sqlQuery.Append($@"select t.twr_kod as 'kod_towaru', tz.twr_kod as 'kod_zamiennika' from cdn.towary t ");
-            sqlQuery.Append($@"join cdn.zamienniki on t.Twr_TwrId = ZAM_TwrId ");
-            sqlQuery.Append($@"join cdn.towary tz on tz.Twr_TwrId  = ZAM_ZamTwrId ");
-
-            bool andORwhere = false;
-
-            if (articleGroup != null && !String.IsNullOrWhiteSpace(articleGroup) && !(articleGroup == "Grupa Główna" && subArticleGroup))
-            { 
-                sqlQuery.Append($@"where t.twr_twrid in (select g.twg_gidnumer from cdn.twrgrupy g ");
-                sqlQuery.Append($@"left join CDN.TwrGrupyView on twg_grONumer=gidnumer ");
-                sqlQuery.Append($@"where [TwG_GIDTyp]=16 ");
-
-                if (subArticleGroup)
-                {
-                    sqlQuery.Append($@" and ( Sciezka like ? or Sciezka like ?) ");
-                    sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@ArticleGroup", Value = articleGroup });
-                    sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@ArticleSubGroup", Value = articleGroup + @"\%" });
-                }
-                else
-                {
-                    sqlQuery.Append($@" and Sciezka like ? ");
-                    sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@ArticleGroup", Value = articleGroup });
-                }
-
-                sqlQuery.Append($@"group by g.twg_gidnumer) ");
-
-                andORwhere = true;
-            }
-
-            if (lastModHour != null && lastModHour > 0)
+        public DataTable getDocumentElementsbyId(int documentId)
+        {
+            using (AdtOdbc2 dtfn = new AdtOdbc2())
             {
-                if (andORwhere)
-                {
-                    sqlQuery.Append($@" and ");
-                }
-                else
-                {
-                    sqlQuery.Append($@" where ");
-                    andORwhere = true;
-                }
-
-                sqlQuery.Append($@"Datediff(hour,t.Twr_TS_Mod, getdate()) <= {lastModHour} ");
-            }
-
-            if (lastSyncDate != null)
-            {
-                if (andORwhere)
-                {
-                    sqlQuery.Append($" AND ");
-                }
-                else
-                {
-                    sqlQuery.Append($" where ");
-                    andORwhere = true;
-                }
-                sqlQuery.Append($" t.Twr_TS_Mod >= ? ");
-                sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@LastSyncDate", Value = (DateTime)lastSyncDate });
-            }
-
-            sqlQuery.Append("order by t.twr_kod ");
-
-            using (AdtOdbc2 adt = new AdtOdbc2())
-            {
-                adt.connect(
-                   ServerName, UserID, Password, Database, TrustedConnection);
-
-                return adt.getDataTable(sqlQuery.ToString(), sqlOdbcParameters);
+                dtfn.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
+                string ssql = string.Format(@"SELECT [TrE_TrEID],[TrE_TrNId],[TrE_Lp],[TrE_TwrNazwa],[TrE_TwrEAN],[TrE_TwrKod],[TrE_Stawka],[TrE_CenaWWD],[TrE_Waluta] FROM [CDN].[TraElem] with(nolock) WHERE TrE_TrNId = {0}", documentId);
+                return dtfn.getDataTable(ssql);
             }
         }
 
-        public DataTable getArticleAttributesDT(bool getFotos, int? lastModHour = null, string articleGroup = null, bool subArticleGroup = true, DateTime? lastSyncDate = null)
+        public int getDocumentStatusByFileName(string guid, out int status, out string errorMessage)
         {
-            var sqlQuery = new StringBuilder();
-            var sqlOdbcParameters = new List<OdbcParameter>();
-
-            sqlQuery.Append($@"select Twr_Kod as 'kod_towaru', DeA_Kod as 'attribute_name', isnull(DAB_NazwaPliku,TwA_WartoscTxt) as 'attribute_value',  DAB_DABID as 'file_id' from CDN.Towary ");
-            sqlQuery.Append($@"join CDN.TwrAtrybuty on TwA_TwrId = Twr_TwrId ");
-            sqlQuery.Append($@"join CDN.DefAtrybuty on DeA_DeAId = TwA_DeAId ");
-            sqlQuery.Append($@"left join CDN.DaneBinarne on DeA_Format=5 and TwA_DABID = DAB_DABID ");
-
-            bool andORwhere = false;
-
-            if(!getFotos)
-            {
-                sqlQuery.Append($@"and ");
-                sqlQuery.Append(getWherePart_DAB_NazwaPliku_FOTO(true));
-                sqlQuery.Append($@"where len(isnull(DAB_NazwaPliku,TwA_WartoscTxt))>0 ");
-                andORwhere = true;
-            }
-
-            if (articleGroup != null && !String.IsNullOrWhiteSpace(articleGroup) && !(articleGroup == "Grupa Główna" && subArticleGroup))
-            {
-                if (andORwhere)
-                {
-                    sqlQuery.Append($@" and ");
-                }
-                else
-                {
-                    sqlQuery.Append($@" where ");
-                    andORwhere = true;
-                }
-
-                sqlQuery.Append($@" twr_twrid in (select g.twg_gidnumer from cdn.twrgrupy g ");
-                sqlQuery.Append($@"left join CDN.TwrGrupyView on twg_grONumer=gidnumer ");
-                sqlQuery.Append($@"where [TwG_GIDTyp]=16 ");
-
-                if (subArticleGroup)
-                {
-                    sqlQuery.Append($@" and ( Sciezka like ? or Sciezka like ?) ");
-                    sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@ArticleGroup", Value = articleGroup });
-                    sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@ArticleSubGroup", Value = articleGroup + @"\%" });
-                }
-                else
-                {
-                    sqlQuery.Append($@" and Sciezka like ? ");
-                    sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@ArticleGroup", Value = articleGroup });
-                }
-
-                sqlQuery.Append($@"group by g.twg_gidnumer) ");
-
-                andORwhere = true;
-            }
-
-            if (lastModHour != null && lastModHour > 0)
-            {
-                if (andORwhere)
-                {
-                    sqlQuery.Append($@" and ");
-                }
-                else
-                {
-                    sqlQuery.Append($@" where ");
-                    andORwhere = true;
-                }
-
-                sqlQuery.Append($@"Datediff(hour,Twr_TS_Mod, getdate()) <= {lastModHour} ");
-            }
-
-            if (lastSyncDate != null)
-            {
-                if (andORwhere)
-                {
-                    sqlQuery.Append($" AND ");
-                }
-                else
-                {
-                    sqlQuery.Append($" where ");
-                    andORwhere = true;
-                }
-                sqlQuery.Append($" [Twr_TS_Mod] >= ? ");
-                sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@LastSyncDate", Value = (DateTime)lastSyncDate });
-            }
-
-            sqlQuery.Append("order by Twr_Kod ");
-
-            using (AdtOdbc2 adt = new AdtOdbc2())
-            {
-                adt.connect(
-                   ServerName, UserID, Password, Database, TrustedConnection);
-
-                return adt.getDataTable(sqlQuery.ToString(), sqlOdbcParameters);
-            }
+            return getDocumentStatusByFileName(guid, out status, false, out errorMessage);
         }
 
-        public DataTable GetAtricleGroup( string articleGroup = null, bool subArticleGroup = true, bool withGroupName = true)
+        public int getDocumentStatusByFileName(string guid, out int status, bool getTrnId, out string errorMessage)
         {
-            using (var adt = new AdtOdbc2())
+            errorMessage = string.Empty;
+            status = 0;
+            try
             {
-                adt.connect(
-                    ServerName, UserID, Password, Database, TrustedConnection);
-
-                var sqlQuery = new StringBuilder();
-                var sqlOdbcParameters = new List<OdbcParameter>();
-
-                sqlQuery.Append($@"select Twr_Kod as 'articleCode' ");
-               
-                if (articleGroup == "Grupa Główna")
+                AdtOdbc2 dtfn_about = new AdtOdbc2();
+                try
                 {
-                    sqlQuery.Append($@"from cdn.twrkarty " +
-                                    "where twr_archiwalny=0 " +
-                                    "group by Twr_Kod ");
-                }
-                else
-                {
-                    if (withGroupName)
-                        sqlQuery.Append($@", CDN.TwrGrupaPelnaNazwa(g.TwG_GrONumer) as 'groupName' ");
+                    dtfn_about.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
 
-                    sqlQuery.Append($@"from cdn.twrkarty ");
-                    sqlQuery.Append($@"join cdn.TwrGrupy g on Twr_GIDTyp=TwG_GIDTyp AND Twr_GIDNumer=TwG_GIDNumer  ");
-                    sqlQuery.Append($@"where twr_archiwalny=0 and TwG_GIDTyp=16 ");
-
-                    if ((articleGroup != null) && (articleGroup.Length > 0))
+                    string ssql = string.Empty;
+                    if (!getTrnId)
                     {
-                        sqlQuery.Append($@"and (CDN.TwrGrupaPelnaNazwa(g.TwG_GrONumer) like ? ");
-                        sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@ArticleGroup", Value = articleGroup });
+                        ssql = @"select top 1 t.TrN_Bufor, TrN_NumerPelny, TrN_ZwroconoCalaIlosc from cdn.tranag t join cdn.DokAtrybuty da on da.DAt_TrNId = t.TrN_TrNID where da.DAt_Kod = ? and da.[DAt_WartoscTxt] = ? and TrN_TypDokumentu = 308 ";
+                    }
+                    else
+                    {
+                        ssql = @"select top 1 t.TrN_Bufor, TrN_NumerPelny, t.TrN_TrNID from cdn.tranag t with (nolock) join cdn.DokAtrybuty da with(nolock) on da.DAt_TrNId = t.TrN_TrNID where da.DAt_Kod = ? and da.[DAt_WartoscTxt] = ? and TrN_TypDokumentu = 308 ";
+                    }
+                    List<OdbcParameter> parameters = new List<OdbcParameter>();
+                    parameters.Add(new OdbcParameter("@DAt_Kod", Settings.attributeName_PlikXML));
+                    parameters.Add(new OdbcParameter("@DAt_WartoscTxt", guid ?? string.Empty));
+                    DataTable aboutDT = dtfn_about.getDataTable(ssql, parameters);
 
-                        if (subArticleGroup)
+                    if (!getTrnId)
+                    {
+                        if (aboutDT != null && aboutDT.Rows.Count > 0)
                         {
-                            sqlQuery.Append($@"or CDN.TwrGrupaPelnaNazwa(g.TwG_GrONumer) like ? ");
-                            sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@ArticleSubGroup", Value = articleGroup + "/%" });
+                            try
+                            {
+                                int zwroconoCalaIlosc;
+                                if (int.TryParse(aboutDT.Rows[0][2].ToString(), out zwroconoCalaIlosc))
+                                {
+                                    if (zwroconoCalaIlosc == 2 || zwroconoCalaIlosc == 3 || zwroconoCalaIlosc == 4)
+                                    {
+                                        status = zwroconoCalaIlosc;
+                                        return 1;
+                                    }
+                                }
+                            }
+                            catch (Exception ex)
+                            { }
+                            if (int.TryParse(aboutDT.Rows[0][0].ToString(), out status))
+                                return 1;
                         }
-
-                        sqlQuery.Append($@") ");
+                    }
+                    else if (aboutDT != null && aboutDT.Rows.Count > 0)
+                    {
+                        int trnId;
+                        if (int.TryParse(aboutDT.Rows[0][2].ToString(), out trnId))
+                            status = trnId;
+                        return 1;
                     }
 
-                    if (!withGroupName)
-                        sqlQuery.Append($@"group by Twr_Kod ");
 
+                    return -1;
                 }
-
-                sqlQuery.Append($@"order by Twr_Kod ");
-
-                return adt.getDataTable(sqlQuery.ToString(), sqlOdbcParameters);
-            }
-        }
-
-        public DataTable getArticlesAdditionalUnits(List<int> articleIds)
-        {
-            using (var adt = new AdtOdbc2())
-            {
-                adt.connect(
-                   ServerName, UserID, Password, Database, TrustedConnection);
-
-                StringBuilder sqlQuery = new StringBuilder();
-
-                var sqlQueryString = @"
-                SELECT
-                	TwJZ_TwrID AS 'articleId'
-                	,TwJZ_JM AS 'unitCode' 
-                	,TwJZ_JMPrzelicznikL AS 'nominator' 
-                	,TwJZ_JMPrzelicznikM AS 'denominator'
-                    ,NULL AS 'decimalPlaces'
-                    ,NULL AS 'isDefault'
-                FROM 
-                	CDN.TwrJMZ WITH(NOLOCK)";
-
-               if (articleIds != null && articleIds.Count == 0)
+                finally
                 {
-                    sqlQueryString += " WHERE 1 = 0"; //pusta lista towarow: bez wierszy
+                    if (dtfn_about != null)
+                        dtfn_about.Dispose();
                 }
-               else if (articleIds != null && articleIds.Count < 1000)
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Błąd getDocumentStatusByFileName: " + ex.Message);
+                errorMessage = ex.ToString();
+                return -2;
+            }
+        }
+
+        public int? getSalesOrderIdByExternalReleaseId(int externalReleaseId)
+        {
+            int? sigId = null;
+
+            try
+            {
+                using (AdtOdbc2 dtfn_about = new AdtOdbc2())
                 {
-                    sqlQueryString += $@" WHERE TwJZ_TwrID IN ({String.Join(",", articleIds.Select(n => n.ToString()).ToArray())})";
+                    dtfn_about.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
+
+                    string ssql = string.Format(@"SELECT TOP 1
+                                            	[TrR_FaId] AS SalesOrderId
+                                            FROM [CDN].[TraNagRelacje] WITH(NOLOCK)
+                                            WHERE TrR_TrNid = {0} AND TrR_FaTyp = 308", externalReleaseId);
+
+                    DataTable aboutDT = dtfn_about.getDataTable(ssql);
+
+                    if (aboutDT != null && aboutDT.Rows.Count > 0)
+                    {
+                        sigId = aboutDT.AsEnumerable()
+                            .Select(r => r.Field<int>("SalesOrderId"))
+                            .ToList()
+                            .FirstOrDefault();
+                    }
+
+                    return sigId;
+
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("getSalesOrderIdByExternalReleaseId: " + ex.Message);
+                return sigId;
+            }
+        }
+
+        public int getExternalReleaseIdBySalesOrderId(int orderId)
+        {
+            int externalReleaseId = -1;
+
+            try
+            {
+                using (AdtOdbc2 dtfn_about = new AdtOdbc2())
+                {
+                    dtfn_about.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
+
+                    string ssql = string.Format(@"SELECT TOP 1
+                                            	[TrR_FaId] AS ExternalReleaseId
+                                            FROM [CDN].[TraNagRelacje] WITH(NOLOCK)
+                                            JOIN [CDN].[TraNag] WITH(NOLOCK) ON TrN_TrNID = [TrR_FaId]
+                                            WHERE TrR_TrNid = {0} AND TrR_FaTyp = 306", orderId);
+
+                    DataTable aboutDT = dtfn_about.getDataTable(ssql);
+
+                    if (aboutDT != null && aboutDT.Rows.Count > 0)
+                    {
+                        externalReleaseId = aboutDT.AsEnumerable()
+                            .Select(r => r.Field<int>("ExternalReleaseId"))
+                            .FirstOrDefault();
+                    }
+
+                    return externalReleaseId;
+
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("getExternalReleaseIdBySalesOrderId: " + ex.Message);
+                return externalReleaseId;
+            }
+        }
+
+        public int getInvoiceStatusByFileName(string guid, out int status, out int docID, out string errorMessage)
+        {
+            return getTraNagStatusByFileName(guid, null, out status, out docID, out errorMessage);
+        }
+
+        public int getWZStatusByOrderSalesFileName(string guid, out int status, out int docID, out string errorMessage)
+        {
+            status = 0;
+            docID = 0;
+            errorMessage = string.Empty;
+
+            try
+            {
+                AdtOdbc2 dtfn_about = new AdtOdbc2();
+                try
+                {
+                    dtfn_about.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
+
+                    string ssql = @"
+                        DECLARE @RoId INT
+                        DECLARE @WZId INT
+
+                        SELECT TOP 1 @RoId = TrN_TrNId
+                        FROM cdn.tranag t WITH(NOLOCK)
+                            JOIN cdn.DokAtrybuty da WITH(NOLOCK) on da.DAt_TrNId = t.TrN_TrNID
+                        WHERE da.DAt_Kod = ?
+                            AND da.[DAt_WartoscTxt] = ?
+                            AND t.[TrN_TypDokumentu] = 308
+
+                        SELECT TOP 1 @WZId = TrN_TrNId
+                        FROM CDN.Powiazania(@RoId, 308)
+                        WHERE TrN_TypDokumentu = 306
+                            AND TrN_Korekta = 0
+
+                        SELECT top 1 t.TrN_Bufor,
+                            TrN_NumerPelny,
+                            TrN_ZwroconoCalaIlosc,
+                            ISNULL(TrN_TrNId, 0)
+                        FROM cdn.tranag t WITH(NOLOCK)
+                        WHERE(
+                                TrN_FaId = @RoId
+                                and TrN_TypDokumentu = 306
+                            )
+                            OR TrN_TrNId = @WZId
+                        ";
+
+                    List<OdbcParameter> parameters = new List<OdbcParameter>();
+                    parameters.Add(new OdbcParameter("@DAt_Kod", Settings.attributeName_PlikXML));
+                    parameters.Add(new OdbcParameter("@DAt_WartoscTxt", guid ?? string.Empty));
+
+                    DataTable aboutDT = dtfn_about.getDataTable(ssql, parameters);
+
+                    if (aboutDT != null && aboutDT.Rows.Count > 0)
+                    {
+                        try
+                        {
+                            int zwroconoCalaIlosc;
+                            if (int.TryParse(aboutDT.Rows[0][2].ToString(), out zwroconoCalaIlosc))
+                            {
+                                if (zwroconoCalaIlosc == 2 || zwroconoCalaIlosc == 3 || zwroconoCalaIlosc == 4)
+                                {
+                                    status = zwroconoCalaIlosc;
+                                    docID = (int)aboutDT.Rows[0][3];
+                                    return 1;
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        { }
+
+                        if (int.TryParse(aboutDT.Rows[0][0].ToString(), out status))
+                        {
+                            docID = (int)aboutDT.Rows[0][3];
+                            return 1;
+                        }
+                    }
+
+                    return -1;
+                }
+                finally
+                {
+                    if (dtfn_about != null)
+                        dtfn_about.Dispose();
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Błąd getInvoiceStatusByFileName: " + ex.Message);
+                errorMessage = ex.ToString();
+                return -2;
+            }
+        }
+
+        public int getTraNagStatusById(int id, int? documentTypeId, out int status)
+        {
+            status = 0;
+
+            try
+            {
+                AdtOdbc2 dtfn_about = new AdtOdbc2();
+                try
+                {
+                    dtfn_about.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
+
+                    string ssql = string.Format(@"select top 1 t.TrN_Bufor, TrN_NumerPelny, TrN_ZwroconoCalaIlosc, isnull(TrN_TrNId,0) from cdn.tranag t with(nolock) WHERE  [TrN_TrNID] ={0} ", id);
+                    DataTable aboutDT = dtfn_about.getDataTable(ssql);
+
+                    if (aboutDT != null && aboutDT.Rows.Count > 0)
+                    {
+                        try
+                        {
+                            int zwroconoCalaIlosc;
+                            if (int.TryParse(aboutDT.Rows[0][2].ToString(), out zwroconoCalaIlosc))
+                            {
+                                if (zwroconoCalaIlosc == 2 || zwroconoCalaIlosc == 3 || zwroconoCalaIlosc == 4)
+                                {
+                                    status = zwroconoCalaIlosc;
+                                    return 1;
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        { }
+
+                        if (int.TryParse(aboutDT.Rows[0][0].ToString(), out status))
+                            return 1;
+                    }
+
+                    return -1;
+                }
+                finally
+                {
+                    if (dtfn_about != null)
+                        dtfn_about.Dispose();
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Błąd getInvoiceStatusByFileName: " + ex.Message);
+                return -2;
+            }
+        }
+
+        public int getTraNagStatusByFileName(string guid, int? documentTypeId, out int status, out int docID, out string errorMessage)
+        {
+            status = 0;
+            docID = 0;
+            errorMessage = string.Empty;
+
+            try
+            {
+                AdtOdbc2 dtfn_about = new AdtOdbc2();
+                try
+                {
+                    dtfn_about.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
+
+
+                    string ssql = string.Format(@"select top 1 t.TrN_Bufor, TrN_NumerPelny, TrN_ZwroconoCalaIlosc, isnull(TrN_TrNId,0) from cdn.tranag t with(nolock) join cdn.DokAtrybuty da  with(nolock) on da.DAt_TrNId = t.TrN_TrNID where da.DAt_Kod = ? and da.[DAt_WartoscTxt] = ? {0} ", documentTypeId.HasValue ? string.Format("  AND t.[TrN_TypDokumentu] = {0} ", documentTypeId.Value) : " ");
+                    List<OdbcParameter> parameters = new List<OdbcParameter>();
+                    parameters.Add(new OdbcParameter("@DAt_Kod", Settings.attributeName_PlikXML));
+                    parameters.Add(new OdbcParameter("@DAt_WartoscTxt", guid ?? string.Empty));
+                    DataTable aboutDT = dtfn_about.getDataTable(ssql, parameters);
+
+                    if (aboutDT != null && aboutDT.Rows.Count > 0)
+                    {
+                        try
+                        {
+                            int zwroconoCalaIlosc;
+                            if (int.TryParse(aboutDT.Rows[0][2].ToString(), out zwroconoCalaIlosc))
+                            {
+                                if (zwroconoCalaIlosc == 2 || zwroconoCalaIlosc == 3 || zwroconoCalaIlosc == 4)
+                                {
+                                    status = zwroconoCalaIlosc;
+                                    docID = (int)aboutDT.Rows[0][3];
+                                    return 1;
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        { }
+
+                        if (int.TryParse(aboutDT.Rows[0][0].ToString(), out status))
+                        {
+                            docID = (int)aboutDT.Rows[0][3];
+                            return 1;
+                        }
+                    }
+
+                    return -1;
+                }
+                finally
+                {
+                    if (dtfn_about != null)
+                        dtfn_about.Dispose();
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Błąd getInvoiceStatusByFileName: " + ex.Message);
+                errorMessage = ex.ToString();
+                return -2;
+            }
+        }
+
+        public byte[] getFile(int fileId = 0, string fileName = "")
+        {
+            byte[] bytes = null;
+
+            using (AdtOdbc2 dtfn = new AdtOdbc2())
+            {
+                dtfn.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
+
+
+                try
+                {
+                    string ssql = string.Empty;
+                    List<OdbcParameter> parameters = new List<OdbcParameter>();
+                    if (fileId > 0)
+                        ssql = string.Format("select top 1 [DAB_Wartosc], [DAB_NazwaPliku], [DAB_Nazwa] from [CDN].[DaneBinarne] where [DAB_DABID] = {0} AND DAB_Wartosc IS NOT NULL ", fileId);
+                    else
+                    {
+                        ssql = "select top 1 [DAB_Wartosc], [DAB_NazwaPliku], [DAB_Nazwa] from [CDN].[DaneBinarne] where [DAB_NazwaPliku] = ?  AND DAB_Wartosc IS NOT NULL ";
+                        parameters.Add(new OdbcParameter("@DAB_NazwaPliku", fileName ?? string.Empty));
+                    }
+
+                    DataTable tablica = dtfn.getDataTable(ssql, parameters);
+                    if (tablica != null && tablica.Rows.Count > 0)
+                    {
+                        bytes = (byte[])tablica.Rows[0]["DAB_Wartosc"];
+                    }
+                }
+                finally
+                {
+                    dtfn.disconnect();
                 }
 
-                sqlQuery.Append(sqlQueryString);
 
-                return adt.getDataTable(sqlQuery.ToString());
+                return bytes;
             }
         }
 
-        public DataTable GetZestawyDlaPromocji()
+        public void generateArticlePriceListXML(string saveTo, int packageCount, string currencyCode, string articleGroup = null, bool subArticleGroup = true, int xmlMaxItemsCount = 0, string ArticleQuantityIsZeroWithoutAttributeCode = null, Dictionary<int, string> priceTypeDic = null, DateTime? lastSyncDate = null)
         {
+            string saveToDirectory = Path.GetDirectoryName(saveTo);
+            string saveToFileName = Path.GetFileName(saveTo);
+            string extension = Path.GetExtension(saveToFileName);
+            string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(saveToFileName);
 
-            using (AdtOdbc2 adt = new AdtOdbc2())
+            int xmlPrintPackageCount = 0;
+
+            try
             {
-                adt.connect(
-                    ServerName, UserID, Password, Database, TrustedConnection);
+                //Pobranie pozycji
+                DataTable tdatIn = GetArticlePriceList(currencyCode, articleGroup, subArticleGroup, priceTypeDic, lastSyncDate);
 
-                StringBuilder sqlQuery = new StringBuilder();
+                //Pogrupowanie pozycji po identyfikatorze towaru
+                var xmlPrintElements = from table in tdatIn.AsEnumerable()                        
+                        group table by table["ArticleCode"] into groupedTable
+                        select
+                           new XElement("Price",
+                           new XAttribute("ArticleCode", removeInvalidXmlChars(groupedTable.Key.ToString().Trim())),
+                                      from itemRow in groupedTable
+                                      select new XElement("Value",
+                                                     new XAttribute("Id", itemRow["PriceTypeId"].ToString().Trim()),
+                                                     itemRow.Field<decimal>("CurrencyValue")
+                                      )
+                              );
 
-                sqlQuery.Append($@"select  ZPR_PrmID as 'promotionId',twr_kod as 'articleCode' from cdn.PrmKarty ");
-                sqlQuery.Append($@"join cdn.ZstPromocje on PRM_Id=ZPR_PrmID ");
-                sqlQuery.Append($@"join cdn.twrkarty  on  Twr_GIDFirma=ZPR_TwrFirma and Twr_GIDTyp=ZPR_TwrTyp and  Twr_GIDNumer=ZPR_TwrNumer and ZPR_TwrTyp>0  ");
-                sqlQuery.Append($@"where PRM_DataOd<=DATEDIFF(SECOND, '1990-01-01', GETDATE()) and PRM_DataDo>=DATEDIFF(SECOND, '1990-01-01', GETDATE()) and PRM_Stan=1 ");
+                xmlPrintPackageCount = 0;
+                for (; xmlPrintPackageCount < packageCount; xmlPrintPackageCount++)
+                {
+                    XElement xmlPrintElementsEnum = null;
 
-                return adt.getDataTable(sqlQuery.ToString());
+                    if (xmlMaxItemsCount > 0 && packageCount > 1)
+                    {
+                        xmlPrintElementsEnum = new XElement("Prices", xmlPrintElements.Skip(xmlPrintPackageCount * xmlMaxItemsCount)
+                            .Take(xmlMaxItemsCount));
+                    }
+                    else
+                    {
+                        xmlPrintElementsEnum = new XElement("Prices", xmlPrintElements);
+                    }
+
+                     
+
+                    //Stworzenie dokumentu xml
+                    XDocument xdoc = new XDocument(new XDeclaration("1.0", "utf-8", null));
+                    //Ustawienie roota
+                    var root = new XElement("PriceList", new XAttribute("Currecy", currencyCode), xmlPrintElementsEnum);
+                    xdoc.Add(root);
+                    Dictionary<int, bool> priceTypeIsNetDic = new Dictionary<int, bool>();
+                    Dictionary<int, string> CurrencyDic = new Dictionary<int, string>();
+                    foreach (KeyValuePair<int, string> pt in priceTypeDic)
+                    {
+                        var typ = tdatIn.AsEnumerable().Where(table => table.Field<int?>("PriceTypeId") == pt.Key).Select(table => table.Field<byte>("TwC_Typ")).FirstOrDefault();
+                        if (typ == 1)
+                            priceTypeIsNetDic.Add(pt.Key, true);
+                        else if (typ == 2)
+                            priceTypeIsNetDic.Add(pt.Key, false);
+                        var curr = tdatIn.AsEnumerable().Where(table => table.Field<int?>("PriceTypeId") == pt.Key).Select(table => table.Field<string>("TwC_Waluta")).FirstOrDefault();
+                        CurrencyDic.Add(pt.Key, curr);
+                    }
+                    root.Add(new XElement("PriceTypes",
+                         from pt in priceTypeIsNetDic.AsEnumerable()
+                         select new XElement("PriceType",
+                                 new XAttribute("Id", pt.Key),
+                                 new XElement("Name", priceTypeDic[pt.Key].Trim()),
+                                 new XElement("IsNet", pt.Value),
+                                 new XElement("Currency", CurrencyDic[pt.Key])))
+                     );
+                    string fileName = Path.Combine(saveToDirectory, fileNameWithoutExtension + "_" + (xmlPrintPackageCount + 1) + extension);
+                    xdoc.Save(fileName);
+
+                }
+
+                LogArticleCodesWithWrongPriceType();
             }
-        }
-
-        public DataTable GetPromotionsProductsGratis(string articleGroup = null, bool subArticleGroup = true, string articleCodeListIn = null)
-        {
-            using (var adt = new AdtOdbc2())
+            catch (Exception ex)
             {
-                adt.connect(
-                    ServerName, UserID, Password, Database, TrustedConnection);
-
-                StringBuilder sqlQuery = new StringBuilder();
-
-                
-                sqlQuery.Append($@"declare @atrId_PrM as int set @atrid_PrM = (select Atk_ID from CDN.AtrybutyKlasy where AtK_Nazwa='PROM_MULTI') ");
-                sqlQuery.Append($@"declare @atrId_TypP as int set @atrId_TypP = (select Atk_ID from CDN.AtrybutyKlasy where AtK_Nazwa='TYP_PROMOCJI') ");
-
-                sqlQuery.Append($@"SELECT prm_id as 'promotionId', ");
-
-                sqlQuery.Append($@"TPR_Prog as 'from', TPR_Wartosc as 'quantity', ");
-                sqlQuery.Append($@"isnull(case a_PrM.Atr_Wartosc when 'TAK' then 'yes' else 'no' end ,'no') as 'multiplication',   ");
-                sqlQuery.Append($@"t.twr_kod as 'main_items' ");
-                sqlQuery.Append($@",case TwG_GIDNumer when 0 then 'Grupa Główna' else CDN.TwrGrupaPelnaNazwa(g.TwG_GIDNumer) end 'main_items_group' ");                
-
-                sqlQuery.Append($@"FROM cdn.PrmKarty pk  ");
-                sqlQuery.Append($@"join [CDN].[TwrPromocje] p on PRM_Id=TPR_PrmId ");
-                sqlQuery.Append($@"join [CDN].[Atrybuty] a_TypP on 5104=a_TypP.Atr_ObiTyp and p.TPR_TwrFirma=a_TypP.Atr_ObiFirma and p.TPR_PrmId=a_TypP.Atr_ObiNumer and a_TypP.Atr_ObiLp =0 and a_TypP.Atr_AtkId = @atrId_TypP and a_TypP.Atr_Wartosc='GRATIS_ILOSC'  ");
-                sqlQuery.Append($@"join [CDN].[Atrybuty] a_PrM on 5104=a_PrM.Atr_ObiTyp and p.TPR_TwrFirma=a_PrM.Atr_ObiFirma and p.TPR_PrmId=a_PrM.Atr_ObiNumer and a_PrM.Atr_ObiLp =0 and a_PrM.Atr_AtkId = @atrid_PrM  ");
-                sqlQuery.Append($@"left join cdn.twrkarty t on  Twr_GIDNumer=TPR_TwrNumer and TPR_TwrTyp>0  ");
-                sqlQuery.Append($@"left join cdn.TwrGrupy g on  TwG_GIDTyp=TPR_TwrTyp AND TwG_GIDNumer=TPR_TwrNumer and P.TPR_TwrTyp<=0  ");
-                sqlQuery.Append($@"join cdn.KntPromocje on PRM_Id=KPR_PrmId and (TPR_Typ=2 or TPR_Typ=6) ");
-                sqlQuery.Append($@"join cdn.KntGrupy on KnG_GIDTyp=KPR_KntTyp AND KnG_GIDNumer=KPR_KntNumer and KPR_KntTyp<0 and KnG_Akronim = 'Grupa Główna' ");
-
-                sqlQuery.Append($@"where a_PrM.atr_id is not null ");
-                sqlQuery.Append($@"and pk.prm_id in (select PRM_Id FROM cdn.PrmKarty join cdn.FrsPromocje on PRM_Id=FPR_PrmId join cdn.FrmStruktura on FRS_Id=FPR_FrsId and FRS_Nazwa in ('Biuro-LAND Sp. z o.o.', 'HANDEL') where PRM_Stan=1 group by prm_id) ");
-
-                sqlQuery.Append($@"and pk.PRM_DataOd<=DATEDIFF(SECOND, '1990-01-01', GETDATE()) and pk.PRM_DataDo>=DATEDIFF(SECOND, '1990-01-01', GETDATE()) ");              
-                sqlQuery.Append($@"group by prm_id, TwG_GIDNumer, twr_kod,  TPR_Prog, PRM_Akronim, a_TypP.Atr_Wartosc, a_PrM.Atr_Wartosc,TPR_Wartosc  ");
-                sqlQuery.Append($@"order by  main_items_group, main_items ");
-
-                return adt.getDataTable(sqlQuery.ToString());
+                logger.Error(ex);
+                String fileName = Path.Combine(saveToDirectory, fileNameWithoutExtension + "_" + GetOneWhenZero(xmlPrintPackageCount + 1) + extension);
+                SaveExceptionToFile(ex, fileName);
+                Console.ForegroundColor = ConsoleColor.Red;
+                Console.WriteLine(Environment.NewLine + "Błąd: " + ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
-        public DataTable GetPromotionsQuantityDiscount(string articleGroup = null, bool subArticleGroup = true, string articleCodeListIn = null)
-        {
-            using (var adt = new AdtOdbc2())
-            {
-                adt.connect(
-                    ServerName, UserID, Password, Database, TrustedConnection);
-
-                StringBuilder sqlQuery = new StringBuilder();
-
-                
-                sqlQuery.Append($@"declare @atrId_PrM as int set @atrid_PrM = (select Atk_ID from CDN.AtrybutyKlasy where AtK_Nazwa='PROM_MULTI') ");
-                sqlQuery.Append($@"declare @atrId_TypP as int set @atrId_TypP = (select Atk_ID from CDN.AtrybutyKlasy where AtK_Nazwa='TYP_PROMOCJI')  ");
-
-                sqlQuery.Append($@"SELECT prm_ID AS 'promotionID', PRM_Akronim as 'promotionCode', TPR_Prog as 'from', isnull(case a_PrM.Atr_Wartosc when 'TAK' then 'yes' else 'no' end ,'no') as 'multiplication',  case a_TypP.Atr_Wartosc when 'RABAT' then 'quantity_discount' when 'GRATIS_WART' then 'amount_gratis' when 'GRATIS_ILOSC' then 'products_gratis' else 'uknown' end as 'type', t.twr_kod as 'main_items' ,case g.TwG_GIDNumer when 0 then 'Grupa Główna' else CDN.TwrGrupaPelnaNazwa(g.TwG_GIDNumer) end 'main_items_group', TPR_Wartosc as 'discount'  ");
-
-                sqlQuery.Append($@"FROM cdn.PrmKarty pk ");
-                sqlQuery.Append($@"join [CDN].[TwrPromocje] p on PRM_Id=TPR_PrmId ");
-                sqlQuery.Append($@"join [CDN].[Atrybuty] a_TypP on 5104=a_TypP.Atr_ObiTyp and p.TPR_TwrFirma=a_TypP.Atr_ObiFirma and p.TPR_PrmId=a_TypP.Atr_ObiNumer and a_TypP.Atr_ObiLp =0 and a_TypP.Atr_AtkId = @atrId_TypP and a_TypP.Atr_Wartosc='RABAT'  ");
-                sqlQuery.Append($@"join [CDN].[Atrybuty] a_PrM on 5104=a_PrM.Atr_ObiTyp and p.TPR_TwrFirma=a_PrM.Atr_ObiFirma and p.TPR_PrmId=a_PrM.Atr_ObiNumer and a_PrM.Atr_ObiLp =0 and a_PrM.Atr_AtkId = @atrid_PrM  ");
-                sqlQuery.Append($@"left join cdn.twrkarty t on  Twr_GIDNumer=TPR_TwrNumer and TPR_TwrTyp>0  ");
-                sqlQuery.Append($@"left join cdn.TwrGrupy g on  TwG_GIDTyp=TPR_TwrTyp AND TwG_GIDNumer=TPR_TwrNumer and P.TPR_TwrTyp<=0 ");
-                sqlQuery.Append($@"join cdn.KntPromocje on PRM_Id=KPR_PrmId and (TPR_Typ=1 or TPR_Typ=5) ");
-                sqlQuery.Append($@"join cdn.KntGrupy on KnG_GIDTyp=KPR_KntTyp AND KnG_GIDNumer=KPR_KntNumer and KPR_KntTyp<0 and KnG_Akronim = 'Grupa Główna'");
-
-                sqlQuery.Append($@"where a_PrM.atr_id is not null ");
-                sqlQuery.Append($@"and pk.prm_id in (select PRM_Id FROM cdn.PrmKarty join cdn.FrsPromocje on PRM_Id=FPR_PrmId join cdn.FrmStruktura on FRS_Id=FPR_FrsId and FRS_Nazwa in ('Biuro-LAND Sp. z o.o.', 'HANDEL') where PRM_Stan=1 group by prm_id) ");
-
-                sqlQuery.Append($@"and pk.PRM_DataOd<=DATEDIFF(SECOND, '1990-01-01', GETDATE()) and pk.PRM_DataDo>=DATEDIFF(SECOND, '1990-01-01', GETDATE()) ");
-                sqlQuery.Append($@"group by prm_ID, TwG_GIDNumer, twr_kod,  TPR_Prog, PRM_Akronim, a_TypP.Atr_Wartosc, a_PrM.Atr_Wartosc,TPR_Wartosc  ");
-                sqlQuery.Append($@"order by promotionID, main_items_group, main_items ");
-
-                return adt.getDataTable(sqlQuery.ToString());
-            }
-        }
-
-        public DateTime GetDateTimeSql()
-        {
-            using (var adt = new AdtOdbc2())
-            {
-                adt.connect(
-                    ServerName, UserID, Password, Database, TrustedConnection);
-
-
-                DataTable dt = adt.getDataTable($@" SELECT GETDATE() ");
-
-
-                return (DateTime)dt.Rows[0][0];
-            }
-        }
-
-        public DataTable GetPromotionsAmountGratis(string articleGroup = null, bool subArticleGroup = true, string articleCodeListIn = null)
-        {
-            using (var adt = new AdtOdbc2())
-            {
-                adt.connect(
-                    ServerName, UserID, Password, Database, TrustedConnection);
-
-                StringBuilder sqlQuery = new StringBuilder();
-
-                
-                sqlQuery.Append($@"declare @atrId_PrM as int set @atrid_PrM = (select Atk_ID from CDN.AtrybutyKlasy where AtK_Nazwa='PROM_MULTI') ");
-                sqlQuery.Append($@"declare @atrId_TypP as int set @atrId_TypP = (select Atk_ID from CDN.AtrybutyKlasy where AtK_Nazwa='TYP_PROMOCJI') ");
-
-                sqlQuery.Append($@"SELECT prm_ID AS 'promotionID', TPR_Prog as 'from', TPR_Wartosc as 'quantity', ");
-                sqlQuery.Append($@"isnull(case a_PrM.Atr_Wartosc when 'TAK' then 'yes' else 'no' end ,'no') as 'multiplication',   ");
-                sqlQuery.Append($@"t.twr_kod as 'main_items' ,case TwG_GIDNumer when 0 then 'Grupa Główna' else CDN.TwrGrupaPelnaNazwa(g.TwG_GIDNumer) end 'main_items_group' ");
-
-                sqlQuery.Append($@"FROM cdn.PrmKarty pk  ");
-                sqlQuery.Append($@"join [CDN].[TwrPromocje] p on PRM_Id=TPR_PrmId ");
-                sqlQuery.Append($@"join [CDN].[Atrybuty] a_TypP on 5104=a_TypP.Atr_ObiTyp and p.TPR_TwrFirma=a_TypP.Atr_ObiFirma and p.TPR_PrmId=a_TypP.Atr_ObiNumer and a_TypP.Atr_ObiLp =0 and a_TypP.Atr_AtkId = @atrId_TypP and a_TypP.Atr_Wartosc='GRATIS_WART'  ");
-                sqlQuery.Append($@"join [CDN].[Atrybuty] a_PrM on 5104=a_PrM.Atr_ObiTyp and p.TPR_TwrFirma=a_PrM.Atr_ObiFirma and p.TPR_PrmId=a_PrM.Atr_ObiNumer and a_PrM.Atr_ObiLp =0 and a_PrM.Atr_AtkId = @atrid_PrM  ");
-                sqlQuery.Append($@"left join cdn.twrkarty t on  Twr_GIDNumer=TPR_TwrNumer and TPR_TwrTyp>0  ");
-                sqlQuery.Append($@"left join cdn.TwrGrupy g on  TwG_GIDTyp=TPR_TwrTyp AND TwG_GIDNumer=TPR_TwrNumer and P.TPR_TwrTyp<=0  ");
-                sqlQuery.Append($@"join cdn.KntPromocje on PRM_Id=KPR_PrmId and (TPR_Typ=2 or TPR_Typ=6) ");
-                sqlQuery.Append($@"join cdn.KntGrupy on KnG_GIDTyp=KPR_KntTyp AND KnG_GIDNumer=KPR_KntNumer and KPR_KntTyp<0 and KnG_Akronim = 'Grupa Główna' ");
-
-                sqlQuery.Append($@"where a_PrM.atr_id is not null ");
-                sqlQuery.Append($@"and pk.prm_id in (select PRM_Id FROM cdn.PrmKarty join cdn.FrsPromocje on PRM_Id=FPR_PrmId join cdn.FrmStruktura on FRS_Id=FPR_FrsId and FRS_Nazwa in ('Biuro-LAND Sp. z o.o.', 'HANDEL') where PRM_Stan=1 group by prm_id) ");
-
-                sqlQuery.Append($@"and pk.PRM_DataOd<=DATEDIFF(SECOND, '1990-01-01', GETDATE()) and pk.PRM_DataDo>=DATEDIFF(SECOND, '1990-01-01', GETDATE()) ");
-                sqlQuery.Append($@"group by  prm_ID,TwG_GIDNumer, twr_kod,  TPR_Prog, PRM_Akronim, a_TypP.Atr_Wartosc, a_PrM.Atr_Wartosc,TPR_Wartosc  ");
-                sqlQuery.Append($@"order by  prm_ID, main_items_group, main_items ");
-
-                return adt.getDataTable(sqlQuery.ToString());
-            }
-
-        }
-
-        public DataTable GetArticleRelationship(string articleGroup = null, bool subArticleGroup = true, string articleCodeListIn = null)
-        {
-            throw new Exception("Not implemented for Optima");
-        }
     }
 }
