@@ -539,9 +539,8 @@ namespace RalvoNex
         /// <returns></returns>
         public static string convertToXmlNoodName(string text)
         {
-            string res = text.Replace(':', '_');
-            string noodName = text;
-            foreach (var c in noodName)
+            string res = text.Replace(':', xmlNodeSpChar);
+            foreach (var c in text)
             {
                 try
                 {
@@ -549,7 +548,7 @@ namespace RalvoNex
                 }
                 catch (Exception)
                 {
-                    res = res.Replace(c, '_');
+                    res = res.Replace(c, xmlNodeSpChar);
                 }
             }
             return res;
@@ -592,7 +591,7 @@ namespace RalvoNex
         /// <returns></returns>
         public Dictionary<int, string> getFSPrints()
         {
-            return getPrints(25004);
+            return getPrints((int)PrintProcesID.FS);
         }
 
         /// <summary>
@@ -601,7 +600,7 @@ namespace RalvoNex
         /// <returns></returns>
         public Dictionary<int, string> getWZPrints()
         {
-            return getPrints(25022);
+            return getPrints((int)PrintProcesID.WZ);
         }
 
         public Dictionary<int, string> getPrints(int printProcessId)

@@ -22,7 +22,7 @@ namespace RalvoNex
         public string Database = "";
         public string DatabaseConfiguration = "";
         public bool TrustedConnection = true;
-        const char xlmNodeSpChar = '_';
+        const char xmlNodeSpChar = '_';
 
         public RalvoNexService(string serverName = "", string userID = "", string password = "", string database = "", bool trustedConnection = true, string databaseConfiguration = "")
         {
