@@ -188,9 +188,9 @@ namespace RalvoNex
             {
                 string[] loginList = value.Split(';');
                 string[] item;
-                foreach (string tmp in loginList)
+                foreach (string loginAndPass in loginList)
                 {
-                    item = tmp.Split(' ');
+                    item = loginAndPass.Split(' ');
                     if (item.Length >= 2)
                     {
                         result.Add(item[0], item[1]);
@@ -584,7 +584,7 @@ namespace RalvoNex
 
 
 
-            GetPhotoWithoutAtribute = getConfigValueBool2(doc, "GetPhotoWithoutAtribute");
+            GetPhotoWithoutAtribute = getConfigValueBool(doc, "GetPhotoWithoutAtribute");
 
             optimaLogin = getConfigValueString(doc, "OptimaLogin");
             optimaPassword = getConfigValueString(doc, "OptimaPassword");
@@ -614,27 +614,27 @@ namespace RalvoNex
             SaveSqlQuery = getConfigValueBool(doc, "SaveSqlQuery");
 
             NetPrices = getConfigValueBool(doc, "NetPrices");
-            AcceptRO = getConfigValueBool2(doc, "AcceptRO");
+            AcceptRO = getConfigValueBool(doc, "AcceptRO");
             CustomerMode = getConfigValueString(doc, "CustomerMode");
             ArticleQuantityFromLastTwoDays = getConfigValueBool(doc, "ArticleQuantityFromLastTwoDays");
 
-            Modul_KB = getConfigValueBool2(doc, "Modul_KB");
-            Modul_MAG_HANDEL = getConfigValueBool2(doc, "Modul_MAG_HANDEL");
-            Modul_HAP = getConfigValueBool2(doc, "Modul_HAP");
-            Modul_KBP = getConfigValueBool2(doc, "Modul_KBP");
-            Modul_FA = getConfigValueBool2(doc, "Modul_FA");
+            Modul_KB = getConfigValueBool(doc, "Modul_KB");
+            Modul_MAG_HANDEL = getConfigValueBool(doc, "Modul_MAG_HANDEL");
+            Modul_HAP = getConfigValueBool(doc, "Modul_HAP");
+            Modul_KBP = getConfigValueBool(doc, "Modul_KBP");
+            Modul_FA = getConfigValueBool(doc, "Modul_FA");
 
-            SearchCustomerByNIP = getConfigValueBool2(doc, "SearchCustomerByNIP");
-            AcceptInvoice = getConfigValueBool2(doc, "AcceptInvoice");
+            SearchCustomerByNIP = getConfigValueBool(doc, "SearchCustomerByNIP");
+            AcceptInvoice = getConfigValueBool(doc, "AcceptInvoice");
 
             DefaultPrintIdFS = getConfigValueInt(doc, "DefaultPrintIdFS");
             DefaultPrintIdPA = getConfigValueInt(doc, "DefaultPrintIdPA");
             DefaultPrintIdWZ = getConfigValueInt(doc, "DefaultPrintIdWZ");
 
-            DefaultDetalPriceTypeId = getConfigValueIntNullabe(doc, "DefaultDetalPriceTypeId");
-            DefaultNotDetalPriceTypeId = getConfigValueIntNullabe(doc, "DefaultNotDetalPriceTypeId");
+            DefaultDetalPriceTypeId = getConfigValueIntNullable(doc, "DefaultDetalPriceTypeId");
+            DefaultNotDetalPriceTypeId = getConfigValueIntNullable(doc, "DefaultNotDetalPriceTypeId");
 
-            DefaultPrint = getConfigValueBool2(doc, "DefaultPrint");
+            DefaultPrint = getConfigValueBool(doc, "DefaultPrint");
 
             GetSalesInvoicePDFTimeOut = getConfigValueInt(doc, "GetSalesInvoicePDFTimeOut");
 
@@ -913,34 +913,14 @@ namespace RalvoNex
             setConfigValueString(config, key, newValue.ToString());
         }
 
-        private static bool getConfigValueBool2(XDocument config, string key)
-        {
-            var doc = config.Document.Descendants("setting").Where(p => (p.Attribute("name") != null && p.Attribute("name").Value == key) || (p.Attribute("Name") != null && p.Attribute("Name").Value == key));
-            if (doc != null && doc.Count() > 0)
-            {
-                if (bool.TryParse(doc.First().Value, out bool result2))
-                {
-                    return result2;
-                }
-                else
-                {
-                    return false;
-                }
-            }
-            else
-            {
-                return false;
-            }
-        }
-
         private static bool getConfigValueBool(XDocument config, string key)
         {
             var doc = config.Document.Descendants("setting").Where(p => (p.Attribute("name") != null && p.Attribute("name").Value == key) || (p.Attribute("Name") != null && p.Attribute("Name").Value == key));
             if (doc != null && doc.Count() > 0)
             {
-                if (bool.TryParse(doc.First().Value, out bool result2))
+                if (bool.TryParse(doc.First().Value, out bool result))
                 {
-                    return result2;
+                    return result;
                 }
                 else
                 {
@@ -953,7 +933,7 @@ namespace RalvoNex
             }
         }
 
-        private static int? getConfigValueIntNullabe(XDocument config, string key)
+        private static int? getConfigValueIntNullable(XDocument config, string key)
         {
             var doc = config.Document.Descendants("setting").Where(p => (p.Attribute("name") != null && p.Attribute("name").Value == key) || (p.Attribute("Name") != null && p.Attribute("Name").Value == key));
             if (doc != null && doc.Any())
