@@ -623,10 +623,10 @@ namespace RalvoNex
             {
                 conn.connect(this.ServerName, this.UserID, this.Password, this.DatabaseConfiguration, this.TrustedConnection);
 
-                DataTable dt1 = conn.getDataTable(sb.ToString());
-                if (dt1.Rows.Count > 0)
+                DataTable dataTable = conn.getDataTable(sb.ToString());
+                if (dataTable.Rows.Count > 0)
                 {
-                    return new Dictionary<int, string>(dt1.AsEnumerable().ToDictionary<DataRow, int, string>(row => row.Field<int>(0),
+                    return new Dictionary<int, string>(dataTable.AsEnumerable().ToDictionary<DataRow, int, string>(row => row.Field<int>(0),
                                         row => row.Field<string>(1)));
                 }
                 else
@@ -647,10 +647,10 @@ namespace RalvoNex
             {
                 conn.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection);
 
-                DataTable dt1 = conn.getDataTable(sb.ToString());
-                if (dt1.Rows.Count > 0)
+                DataTable dataTable = conn.getDataTable(sb.ToString());
+                if (dataTable.Rows.Count > 0)
                 {
-                    return dt1.AsEnumerable().Select(dr => dr.Field<string>(0)).ToList();
+                    return dataTable.AsEnumerable().Select(dr => dr.Field<string>(0)).ToList();
                 }
                 else
                 {
@@ -669,10 +669,10 @@ namespace RalvoNex
             {
                 conn.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection);
 
-                DataTable dt1 = conn.getDataTable(sb.ToString());
-                if (dt1.Rows.Count > 0)
+                DataTable dataTable = conn.getDataTable(sb.ToString());
+                if (dataTable.Rows.Count > 0)
                 {
-                    return dt1.AsEnumerable().Select(dr => dr.Field<string>(0)).ToList();
+                    return dataTable.AsEnumerable().Select(dr => dr.Field<string>(0)).ToList();
                 }
                 else
                 {
@@ -692,10 +692,10 @@ namespace RalvoNex
             {
                 conn.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection);
 
-                DataTable dt1 = conn.getDataTable(sb.ToString());
-                if (dt1.Rows.Count > 0)
+                DataTable dataTable = conn.getDataTable(sb.ToString());
+                if (dataTable.Rows.Count > 0)
                 {
-                    return dt1.AsEnumerable().Select(dr => dr.Field<string>(0)).ToList();
+                    return dataTable.AsEnumerable().Select(dr => dr.Field<string>(0)).ToList();
                 }
                 else
                 {
@@ -714,10 +714,10 @@ namespace RalvoNex
             {
                 conn.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection);
 
-                DataTable dt1 = conn.getDataTable(sb.ToString());
-                if (dt1.Rows.Count > 0)
+                DataTable dataTable = conn.getDataTable(sb.ToString());
+                if (dataTable.Rows.Count > 0)
                 {
-                    return dt1.AsEnumerable().Select(dr => dr.Field<string>(0)).ToList();
+                    return dataTable.AsEnumerable().Select(dr => dr.Field<string>(0)).ToList();
                 }
                 else
                 {

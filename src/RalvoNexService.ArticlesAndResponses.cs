@@ -231,7 +231,7 @@ namespace RalvoNex
         public DataTable getArticleDT(int? lastModHour = null,
             string articleGroup = null,
             bool subArticleGroup = true,
-            string onlyWithAttirubteCode = null,
+            string articlesOnlyWithAttributeCode = null,
             DateTime? lastSyncDate = null)
         {
             StringBuilder stringBuilder = new StringBuilder();
@@ -268,7 +268,7 @@ namespace RalvoNex
                             "LEFT JOIN CDN.Producenci ON Prd_PrdId = Twr_PrdID\r\n" +
                             "LEFT JOIN CDN.WELBELIO_fnTwrGrupyAtomStore() ON GIDNumer=[Twr_TwGGIDNumer]\r\n" +
                             "LEFT JOIN CDN.TwrCeny ON TwC_TwrID=Twr_TwrId AND TwC_TwCNumer=Twr_TwCNumer /*TwC_Typ - netto/brutto*/ ");
-            if (!string.IsNullOrWhiteSpace(onlyWithAttirubteCode))
+            if (!string.IsNullOrWhiteSpace(articlesOnlyWithAttributeCode))
             {
 
                 stringBuilder.Append("JOIN CDN.TwrAtrybuty ON TwA_TwrId = Twr_TwrId JOIN CDN.DefAtrybuty ON DeA_DeAId = TwA_DeAId ");
@@ -322,7 +322,7 @@ namespace RalvoNex
                 parameters.Add(new OdbcParameter("@LastSyncDate", (DateTime)lastSyncDate));
             }
 
-            if (!string.IsNullOrWhiteSpace(onlyWithAttirubteCode))
+            if (!string.IsNullOrWhiteSpace(articlesOnlyWithAttributeCode))
             {
                 if (whereHasBeenSet)
                 {
@@ -333,7 +333,7 @@ namespace RalvoNex
                     stringBuilder.Append(" where ");
                     whereHasBeenSet = true;
                 }
-                stringBuilder.AppendFormat(" DeA_Kod like '{0}' ", onlyWithAttirubteCode.Replace("'", "''"));
+                stringBuilder.AppendFormat(" DeA_Kod like '{0}' ", articlesOnlyWithAttributeCode.Replace("'", "''"));
             }
 
             stringBuilder.Append("order by Twr_TS_Mod desc ");

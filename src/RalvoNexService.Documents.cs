@@ -15,18 +15,18 @@ namespace RalvoNex
         {
 
             StringBuilder stringBuilder = new StringBuilder();
-            StringBuilder stringBuilder1 = new StringBuilder();
+            StringBuilder where = new StringBuilder();
 
             switch (methodName)
             {
                 case "GetSalesOrderHeaderList":
-                    addWhereAnd(stringBuilder1, " TraNag.TrN_TypDokumentu = 308 ");
+                    addWhereAnd(where, " TraNag.TrN_TypDokumentu = 308 ");
                     break;
                 case "GetSalesInvoiceHeaderList":
-                    addWhereAnd(stringBuilder1, " TraNag.TrN_TypDokumentu in (302) ");
+                    addWhereAnd(where, " TraNag.TrN_TypDokumentu in (302) ");
                     break;
                 case "GetReceiptsHeaderList":
-                    addWhereAnd(stringBuilder1, " TraNag.TrN_TypDokumentu in (305) ");
+                    addWhereAnd(where, " TraNag.TrN_TypDokumentu in (305) ");
                     break;
                 default:
                     break;
@@ -61,12 +61,12 @@ namespace RalvoNex
 
             if (customerId != null && customerId > 0)
             {
-                addWhereAnd(stringBuilder1, string.Format(" TraNag.TrN_PodID={0} ", customerId));
+                addWhereAnd(where, string.Format(" TraNag.TrN_PodID={0} ", customerId));
             }
 
             if (date != null)
             {
-                addWhereAnd(stringBuilder1, string.Format(" CONVERT(DATETIME,TraNag.TrN_DataDok, 120) >= CONVERT(DATETIME,'{0}-{1}-{2} 00:00:00.000', 120) ", date.Value.Year, date.Value.Month, date.Value.Day));
+                addWhereAnd(where, string.Format(" CONVERT(DATETIME,TraNag.TrN_DataDok, 120) >= CONVERT(DATETIME,'{0}-{1}-{2} 00:00:00.000', 120) ", date.Value.Year, date.Value.Month, date.Value.Day));
             }
 
             stringBuilder.AppendFormat(
@@ -126,13 +126,13 @@ namespace RalvoNex
                     JOIN CDN.FormyPlatnosci WITH(NOLOCK) ON TrN_FPlId = FPl_FPlId
                     LEFT JOIN CDN.BnkZdarzenia WITH(NOLOCK) ON TrN_TrNID = BZd_DokumentID AND TrN_TypDokumentu != 308 AND BZd_Kierunek = 1
                     LEFT JOIN CDN.DokAtrybuty WITH(NOLOCK) ON DAt_DAtId = (SELECT TOP 1 DAt_DAtId  FROM CDN.DokAtrybuty  WITH(NOLOCK) WHERE DAt_Kod = 'PLIK_XML' AND DAt_TrNId = TrN_TrNID )  
-                    {0} {1}", stringBuilder1, sort, topString);
+                    {0} {1}", where, sort, topString);
 
 
 
 
-            StringBuilder stringBuilder2 = new StringBuilder();
-            stringBuilder2.AppendFormat(
+            StringBuilder roQuery = new StringBuilder();
+            roQuery.AppendFormat(
             @"DECLARE @MyTable TABLE
 (
   TrN_TrNID int ,
@@ -167,18 +167,18 @@ SELECT
 FROM @MyTable as TraNag 
 Cross apply cdn.Powiazania (TrN_TrNID, TrN_TypDokumentu) as b  "
 
-            , stringBuilder1, sort, topString);
+            , where, sort, topString);
 
             if (Settings.testMode_saveSqlQuery)
             {
                 logger.Info("SqlQuery - " + methodName + " " + stringBuilder.ToString());
             }
 
-            using (AdtOdbc2 omegaOdbc2 = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                omegaOdbc2.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
-                DataTable dataTable = omegaOdbc2.getDataTable(stringBuilder.ToString());
-                roDT = omegaOdbc2.getDataTable(stringBuilder2.ToString());
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
+                DataTable dataTable = odbc.getDataTable(stringBuilder.ToString());
+                roDT = odbc.getDataTable(roQuery.ToString());
                 return dataTable;
             }
         }
@@ -209,10 +209,10 @@ SELECT DISTINCT convert(varchar,TrN_DataDok,120) as DataDok ,CDN.TypDokumentu(Tr
 ORDER BY TrN_TrnId
 "
             , customerId, customerId, customerId, customerId, types, dateString, customerId, customerId, customerId, customerId, dateString);
-            using (AdtOdbc2 omegaOdbc2 = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                omegaOdbc2.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
-                return omegaOdbc2.getDataTable(query);
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
+                return odbc.getDataTable(query);
             }
         }
 
@@ -270,10 +270,10 @@ AND BZp_Rozliczono<>0 AND BZp_DataDok <= GETDATE()  GROUP BY BZp_Kwota, BZp_BzpI
                     "from cdn.DokAtrybuty with(nolock) where DAt_TrNId = {0}"
                     , objectId);
 
-            using (AdtOdbc2 omegaOdbc2 = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                omegaOdbc2.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
-                DataTable atrTable = omegaOdbc2.getDataTable(query);
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
+                DataTable atrTable = odbc.getDataTable(query);
                 if (atrTable != null && atrTable.Rows.Count > 0)
                 {
                     var t = atrTable.AsEnumerable().Select(dr => new KeyValuePair<string, string>(dr.Field<string>("DAt_Kod"), dr.Field<string>("DAt_WartoscTxt"))).ToList();
@@ -290,10 +290,10 @@ AND BZp_Rozliczono<>0 AND BZp_DataDok <= GETDATE()  GROUP BY BZp_Kwota, BZp_BzpI
             StringBuilder query = new StringBuilder();
             query.AppendFormat(" select *, (select TrN_TypNB from cdn.tranag with(nolock) where TrN_TrNID = tre_trnid) as TrN_TypNB from cdn.TraElem with(nolock) where TrE_TrNId = {0} order by TrE_Lp asc", invoiceId);
 
-            using (AdtOdbc2 omegaOdbc2 = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                omegaOdbc2.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
-                return omegaOdbc2.getDataTable(query.ToString());
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
+                return odbc.getDataTable(query.ToString());
             }
         }
 
@@ -302,10 +302,10 @@ AND BZp_Rozliczono<>0 AND BZp_DataDok <= GETDATE()  GROUP BY BZp_Kwota, BZp_BzpI
             string query = string.Format(
                 "select * from cdn.TraElemAtr with(nolock) where TrA_TrEId = {0} order by TrA_Lp asc", elemId);
 
-            using (AdtOdbc2 omegaOdbc2 = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                omegaOdbc2.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
-                DataTable atrTable = omegaOdbc2.getDataTable(query);
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
+                DataTable atrTable = odbc.getDataTable(query);
                 if (atrTable != null && atrTable.Rows.Count > 0)
                 {
                     var t = atrTable.AsEnumerable().Select(dr => new KeyValuePair<string, string>(dr.Field<string>("TrA_Kod"), dr.Field<string>("TrA_Wartosc"))).ToList();
@@ -393,21 +393,21 @@ AND BZp_Rozliczono<>0 AND BZp_DataDok <= GETDATE()  GROUP BY BZp_Kwota, BZp_BzpI
             string query = @"
                SELECT TOP (1) TrN_NrListuPrzewozowego FROM cdn.TraNag with(nolock) WHERE TrN_TrNID = ?";
 
-            using (AdtOdbc2 omegaOdbc2 = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                omegaOdbc2.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
 
-                DataTable dataTable = omegaOdbc2.getDataTable(query, new List<OdbcParameter>() { new OdbcParameter("@id", GidNumer) });
+                DataTable dataTable = odbc.getDataTable(query, new List<OdbcParameter>() { new OdbcParameter("@id", GidNumer) });
                 if (dataTable.Rows.Count > 0)
                     waybill = dataTable.Rows.Count == 1 ? dataTable.Rows[0].Field<string>("TrN_NrListuPrzewozowego") : "";
 
                 if (GidNumer <= Int32.MaxValue && String.IsNullOrWhiteSpace(waybill))
                 {
-                    int relesaseId = getExternalReleaseIdBySalesOrderId((int)GidNumer);
-                    if (relesaseId > 0)
+                    int releaseId = getExternalReleaseIdBySalesOrderId((int)GidNumer);
+                    if (releaseId > 0)
                     {
                         query = @"SELECT TOP 1 [DAt_WartoscTxt] FROM [CDN].[DokAtrybuty] WITH(NOLOCK) WHERE DAt_TrNId = ? AND DAt_Kod = 'DPD_WAYBILL'";
-                        dataTable = omegaOdbc2.getDataTable(query, new List<OdbcParameter>() { new OdbcParameter("@id", relesaseId) });
+                        dataTable = odbc.getDataTable(query, new List<OdbcParameter>() { new OdbcParameter("@id", releaseId) });
                         waybill = dataTable.Rows.Count == 1 ? dataTable.Rows[0].Field<string>("DAt_WartoscTxt") : "";
                     }
                 }

@@ -98,10 +98,10 @@ END
                 new OdbcParameter("@Mag_Rejestr", code.Length > 5 ? code.Substring(0, 5) : code)
             };
 
-            using (AdtOdbc2 dt = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                dt.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
-                DataTable result = dt.getDataTable(sqlCommand.ToString(), parameters);
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
+                DataTable result = odbc.getDataTable(sqlCommand.ToString(), parameters);
                 if (result != null && result.Rows.Count > 0)
                 {
                     return result.Rows[0].Field<int?>(0);
@@ -119,10 +119,10 @@ END
         {
             var sbSelect = new StringBuilder();
             sbSelect.AppendFormat("SELECT TOP 1 [Sta_StaID] FROM [CDN].[StanowiskaKomp] WITH(NOLOCK) WHERE Sta_Nazwa = '{0}'", (machineName ?? "").Replace("'", "''"));
-            using (AdtOdbc2 dt = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                dt.connect(this.ServerName, this.UserID, this.Password, this.DatabaseConfiguration, this.TrustedConnection, "{SQL Server}");
-                DataTable result = dt.getDataTable(sbSelect.ToString());
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.DatabaseConfiguration, this.TrustedConnection, "{SQL Server}");
+                DataTable result = odbc.getDataTable(sbSelect.ToString());
                 if (result != null && result.Rows.Count > 0)
                 {
                     return result.Rows[0].Field<int?>("Sta_StaID");
@@ -143,10 +143,10 @@ END
             "SELECT TOP 1 [Ope_OpeID] FROM CDN.Operatorzy WITH(NOLOCK) WHERE Ope_Kod = '{0}'",
             code.Replace("'", "''"));
 
-            using (AdtOdbc2 dt = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                dt.connect(this.ServerName, this.UserID, this.Password, this.DatabaseConfiguration, this.TrustedConnection, "{SQL Server}");
-                DataTable result = dt.getDataTable(sbSql.ToString());
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.DatabaseConfiguration, this.TrustedConnection, "{SQL Server}");
+                DataTable result = odbc.getDataTable(sbSql.ToString());
                 if (result != null && result.Rows.Count > 0)
                 {
                     return result.Rows[0].Field<int?>("Ope_OpeID");
@@ -162,7 +162,7 @@ END
         /// <returns>dokument</returns>
         public DataTable GetDocument(int documentId)
         {
-            string sbSql = string.Format(@"SELECT 
+            string sql = string.Format(@"SELECT 
 TN.TrN_TrnId as DocumentId,
 TN.TrN_TypDokumentu as DocumentTypeId,
 TN.TrN_NumerPelny as DocumentNumber,
@@ -179,17 +179,17 @@ CDN.TraNag TN WITH(NOLOCK)
 JOIN CDN.Kontrahenci KP ON KP.Knt_KntId = TN.TrN_PodID
 WHERE TrN_TrNID = {0}", documentId);
 
-            using (AdtOdbc2 dt = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                dt.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
 
-                return dt.getDataTable(sbSql.ToString());
+                return odbc.getDataTable(sql);
             }
         }
 
         public DataTable GetDocumentAttributeList(int documentId)
         {
-            string sbSql = string.Format(
+            string sql = string.Format(
             @"
 SELECT 
 	DAt_Kod as Code,
@@ -200,11 +200,11 @@ WHERE
 	DAt_TrNId = {0}
 ", documentId);
 
-            using (AdtOdbc2 dt = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                dt.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
 
-                return dt.getDataTable(sbSql.ToString());
+                return odbc.getDataTable(sql);
             }
         }
 
@@ -220,10 +220,10 @@ WHERE
             sbSql.Append(@"from cdn.DokAtrybuty with (nolock) join cdn.DefAtrybuty with (nolock) on DAt_DeAId=DeA_DeAId ");
             sbSql.AppendFormat(@"where DAt_TrNId = {0}", TrnID);
 
-            using (AdtOdbc2 dt = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                dt.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
-                return dt.getDataTable(sbSql.ToString());
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
+                return odbc.getDataTable(sbSql.ToString());
             }
         }
 
@@ -241,10 +241,10 @@ WHERE
                             where
                             TrN_TrNID = {0} {1}", documentId, documentType == null ? "" : string.Format(" AND TrN_TypDokumentu = {0} ", documentType.Value));
 
-            using (AdtOdbc2 dt = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                dt.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
-                var queryResult = dt.getDataTable(selectSql);
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
+                var queryResult = odbc.getDataTable(selectSql);
 
                 if (queryResult != null && queryResult.Rows.Count > 0)
                 {
@@ -277,7 +277,7 @@ WHERE
 
             try
             {
-                DateTime dt = DateTime.Now;
+                DateTime startDate = DateTime.Now;
 
                 int i = 0;
                 Console.WriteLine(DateTime.Now + " Pobieranie klientów...");
@@ -331,7 +331,7 @@ WHERE
                     Console.Out.WriteLine("brak artykułów");
                 }
 
-                logger.Info("Zapisano poprawnie " + result.Rows.Count + " kontrahentów (czas pracy:" + (DateTime.Now - dt).TotalMinutes.ToString("0.##") + "min)");
+                logger.Info("Zapisano poprawnie " + result.Rows.Count + " kontrahentów (czas pracy:" + (DateTime.Now - startDate).TotalMinutes.ToString("0.##") + "min)");
             }
             catch (Exception ex)
             {
@@ -357,9 +357,9 @@ WHERE
         public DataTable GetCustomers(string group, DateTime? update, bool? isArchive)
         {
             var sbWhere = new StringBuilder();
-            using (AdtOdbc2 dt = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                dt.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
                 if (!string.IsNullOrWhiteSpace(group) || update != null || isArchive != null)
                 {
                     sbWhere.Append("WHERE ");
@@ -367,7 +367,7 @@ WHERE
                     if (!string.IsNullOrWhiteSpace(group))
                     {
                         string sqlFindGroup = string.Format("SELECT COUNT(*) FROM CDN.Grupy WITH(NOLOCK) WHERE Gru_Typ = 31 AND Gru_Nazwa = '{0}'", group.Trim().Replace("'", "''"));
-                        var groupCount = dt.getDataTable(sqlFindGroup);
+                        var groupCount = odbc.getDataTable(sqlFindGroup);
 
                         if ((int)groupCount.Rows[0][0] == 0)
                         {
@@ -441,7 +441,7 @@ WHERE
                 LEFT JOIN CDN.DefCeny WITH(NOLOCK) ON DfC_DfCId = Knt_Ceny
 				LEFT JOIN CDN.Grupy grupy WITH(NOLOCK) ON grupy.Gru_Nazwa like Knt_Grupa {0}",
                     sbWhere != null ? sbWhere.ToString() : "");
-                return dt.getDataTable(sbSql.ToString());
+                return odbc.getDataTable(sbSql.ToString());
             }
         }
 
@@ -454,9 +454,9 @@ WHERE
         /// <returns>zamienniki</returns>
         public DataTable GetArticleRelationship(string articleCodeListIn, string articleGroup = null, bool subArticleGroup = true)
         {
-            using (AdtOdbc2 dt = new AdtOdbc2())
+            using (AdtOdbc2 odbc = new AdtOdbc2())
             {
-                dt.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
 
                 var sbSql = new StringBuilder();
                 sbSql.Append(
@@ -499,7 +499,7 @@ where TwG_GIDTyp = 16 and TwG_GrONumer ");
                     logger.Info("SqlQuery - GetArticleRelationship: " + sbSql.ToString());
                 }
 
-                return dt.getDataTable(sbSql.ToString());
+                return odbc.getDataTable(sbSql.ToString());
             }
         }
 
@@ -618,12 +618,12 @@ string.IsNullOrWhiteSpace(Settings.attributeName_PlikXML) ? "PLIK XML" : Setting
 dateFrom.HasValue ? string.Format("AND TrN_DataDok >= CAST('{0}' AS DATETIME)", dateFrom.Value.ToString("yyyy-MM-dd")) : "",
 string.IsNullOrWhiteSpace(Settings.GetSalesOrderList2_ExtraWhereCondition) ? "" : Settings.GetSalesOrderList2_ExtraWhereCondition);
 
-            AdtOdbc2 dt = null;
+            AdtOdbc2 odbc = null;
             try
             {
-                dt = new AdtOdbc2();
-                dt.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
-                return dt.getDataTable(sql);
+                odbc = new AdtOdbc2();
+                odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
+                return odbc.getDataTable(sql);
             }
             catch (Exception ex)
             {
@@ -635,7 +635,7 @@ string.IsNullOrWhiteSpace(Settings.GetSalesOrderList2_ExtraWhereCondition) ? "" 
             }
             finally
             {
-                dt.disconnect();
+                odbc.disconnect();
             }
         }
     }

@@ -39,7 +39,7 @@ namespace RalvoNex
         {
             string filePath = Path.GetDirectoryName(saveTo);
             string file = Path.GetFileName(saveTo);
-            string ext2 = Path.GetExtension(file);
+            string extension = Path.GetExtension(file);
             string fileName = Path.GetFileNameWithoutExtension(file);
             int fileCounter = 0;
             try
@@ -407,7 +407,7 @@ namespace RalvoNex
                             if (itemCounter >= xmlMaxItemsCount || iRow + 1 == promotions.Rows.Count)
                             {
                                 fileCounter++;
-                                string filePathName = Path.Combine(filePath, $"{fileName}_{fileCounter.ToString()}{ext2}");
+                                string filePathName = Path.Combine(filePath, $"{fileName}_{fileCounter.ToString()}{extension}");
                                 promotionsList.PromotionList = list;
                                 File.WriteAllText(filePathName, JsonConvert.SerializeObject(promotionsList));
                                 list.Clear();
@@ -419,7 +419,7 @@ namespace RalvoNex
                     if (xmlMaxItemsCount <= 0)
                     {
                         fileCounter++;
-                        string filePathName = Path.Combine(filePath, $"{fileName}_{fileCounter.ToString()}{ext2}");
+                        string filePathName = Path.Combine(filePath, $"{fileName}_{fileCounter.ToString()}{extension}");
                         promotionsList.PromotionList = list;
                         File.WriteAllText(filePathName, JsonConvert.SerializeObject(promotionsList));
                     }
@@ -433,7 +433,7 @@ namespace RalvoNex
             catch (Exception ex)
             {
                 logger.Error(ex);
-                string filePathName = Path.Combine(filePath, $"{fileName}_{GetOneWhenZero(fileCounter)}{ext2}");
+                string filePathName = Path.Combine(filePath, $"{fileName}_{GetOneWhenZero(fileCounter)}{extension}");
                 SaveExceptionToFile(ex, filePathName);
                 System.Console.ForegroundColor = ConsoleColor.Red;
                 System.Console.WriteLine(Environment.NewLine + "Błąd: " + ex.Message + Environment.NewLine + ex.StackTrace);

@@ -334,7 +334,7 @@ namespace RalvoNex
             }
         }
 
-        public DataTable GetArticleQuantity(string articleGroup = null, bool subArticleGroup = true, string ArticleQuantityIsZeroWithoutAttributeCode = null, List<string> warehouseCodeList = null, bool lastTwoDays = false,bool forEachWarehouseSeparately = false,bool includeRecipeStock=false,bool returnOnlyCount = false ,int lastDayC0unt=1)
+        public DataTable GetArticleQuantity(string articleGroup = null, bool subArticleGroup = true, string ArticleQuantityIsZeroWithoutAttributeCode = null, List<string> warehouseCodeList = null, bool lastTwoDays = false,bool forEachWarehouseSeparately = false,bool includeRecipeStock=false,bool returnOnlyCount = false ,int lastDayCount=1)
         {
             using (WelbelioDataTransfer.AdtOdbc2 odbc = new WelbelioDataTransfer.AdtOdbc2())
             {
@@ -535,7 +535,7 @@ namespace RalvoNex
                 }
                 if (lastTwoDays)
                 {
-                    sql.Append( " AND TwI_Data <= CURRENT_TIMESTAMP  AND TwI_Data >= DATEADD(DAY, -" + lastDayC0unt.ToString() + ", CURRENT_TIMESTAMP)   ");
+                    sql.Append( " AND TwI_Data <= CURRENT_TIMESTAMP  AND TwI_Data >= DATEADD(DAY, -" + lastDayCount.ToString() + ", CURRENT_TIMESTAMP)   ");
 
                 }
                 else
@@ -580,7 +580,7 @@ namespace RalvoNex
 
                 if (lastTwoDays)
                 {
-                    sql.Append( " AND TwI_Data <= CURRENT_TIMESTAMP  AND TwI_Data >= DATEADD(DAY, -" + lastDayC0unt.ToString() + ", CURRENT_TIMESTAMP)   ");
+                    sql.Append( " AND TwI_Data <= CURRENT_TIMESTAMP  AND TwI_Data >= DATEADD(DAY, -" + lastDayCount.ToString() + ", CURRENT_TIMESTAMP)   ");
                     
                 }
                 else
@@ -624,15 +624,15 @@ namespace RalvoNex
 
 
 
-                string select_forEachWarehouseSeparately2 = "";
+                string groupBy_forEachWarehouseSeparately = "";
 
                 if (forEachWarehouseSeparately)
                 {
-                    select_forEachWarehouseSeparately2 = ",Mag.Mag_Symbol,Mag.Mag_MagId ";
+                    groupBy_forEachWarehouseSeparately = ",Mag.Mag_Symbol,Mag.Mag_MagId ";
 
                 }
 
-                sql.Append( "GROUP BY Towary.Twr_Kod, Towary.Twr_JM, Towary.Twr_TwrId " + select_forEachWarehouseSeparately2 );
+                sql.Append( "GROUP BY Towary.Twr_Kod, Towary.Twr_JM, Towary.Twr_TwrId " + groupBy_forEachWarehouseSeparately );
 
                 //tylko dla zerowania
                 if (!String.IsNullOrWhiteSpace(ArticleQuantityIsZeroWithoutAttributeCode))

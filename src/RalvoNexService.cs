@@ -284,7 +284,7 @@ namespace RalvoNex
 
         public int? getSalesOrderIdByExternalReleaseId(int externalReleaseId)
         {
-            int? sigId = null;
+            int? salesOrderId = null;
 
             try
             {
@@ -301,20 +301,20 @@ namespace RalvoNex
 
                     if (aboutDT != null && aboutDT.Rows.Count > 0)
                     {
-                        sigId = aboutDT.AsEnumerable()
+                        salesOrderId = aboutDT.AsEnumerable()
                             .Select(r => r.Field<int>("SalesOrderId"))
                             .ToList()
                             .FirstOrDefault();
                     }
 
-                    return sigId;
+                    return salesOrderId;
 
                 }
             }
             catch (Exception ex)
             {
                 Console.WriteLine("getSalesOrderIdByExternalReleaseId: " + ex.Message);
-                return sigId;
+                return salesOrderId;
             }
         }
 
