@@ -100,7 +100,7 @@ namespace RalvoNex
         private DataTable getArticleGroupsNameBaseDT(string gidnumer)
         {
             var sqlOdbcParameters = new List<OdbcParameter>();
-            var sqlQueryString = string.Format($@"SELECT 
+            var sqlQueryString = @"SELECT 
                     Sciezka
                     ,GIDNumer 
                     ,TwG_GIDNumer AS 'id_towaru'
@@ -108,11 +108,11 @@ namespace RalvoNex
                     CDN.TwrGrupy WITH(NOLOCK)
                     JOIN CDN.WELBELIO_fntwrgrupyatomstore() ON TwG_GrONumer = GIDNumer
                 WHERE 
-                    TwG_GIDTyp = 16 AND TwG_GrOTyp = -16");
+                    TwG_GIDTyp = 16 AND TwG_GrOTyp = -16";
 
             if (!string.IsNullOrEmpty(gidnumer))
             {
-                sqlQueryString += string.Format($@"and TwG_GIDNumer = ? ");
+                sqlQueryString += "and TwG_GIDNumer = ? ";
                 sqlOdbcParameters.Add(new OdbcParameter { ParameterName = "@GidNumer", Value = gidnumer });
             }
 

@@ -29,7 +29,7 @@ namespace RalvoNex
             if (wrongPriceTypeTable.Any())
             {
                 logger.Error("WebServiceOptima istnieją towary z błędnym typem ceny." +
-                    "Kody towarów " + string.Join(",", wrongPriceTypeTable.Select(x => x).ToArray()),
+                    "Kody towarów " + string.Join(",", wrongPriceTypeTable.ToArray()),
                     new Exception("WebServiceOptima istnieją towary z błędnym typem ceny w Optimie."));
             }
         }
@@ -626,8 +626,8 @@ namespace RalvoNex
                 DataTable dataTable = conn.getDataTable(sb.ToString());
                 if (dataTable.Rows.Count > 0)
                 {
-                    return new Dictionary<int, string>(dataTable.AsEnumerable().ToDictionary<DataRow, int, string>(row => row.Field<int>(0),
-                                        row => row.Field<string>(1)));
+                    return dataTable.AsEnumerable().ToDictionary(row => row.Field<int>(0),
+                                        row => row.Field<string>(1));
                 }
                 else
                 {

@@ -465,8 +465,7 @@ on PRE_ETADkmIdFunkcja = DKM_DkmId and DKM_Rodzaj = 2 ");
             using (AdtOdbc2 myConnection = new AdtOdbc2())
             {
                 myConnection.connect(ServerName, UserID, Password, Database, TrustedConnection);
-                var query = sql.ToString();
-                DataTable dt = myConnection.getDataTable(query);
+                DataTable dt = myConnection.getDataTable(sql.ToString());
                 if (dt.Rows.Count > 0 && !string.IsNullOrWhiteSpace(dt.Rows[0][2].ToString()))
                 {
                     DoN_DoNID = (int)dt.Rows[0][2];

@@ -158,7 +158,7 @@ namespace RalvoNex
                 if (dr.Field<int?>("IdOpiekuna") != null)
                 {
                     int customerAssistantId = dr.Field<int>("IdOpiekuna");
-                    int? customerAssistantType = dr.Field<short?>("TypOpiekuna") == null ? (int?)null : dr.Field<short?>("TypOpiekuna");
+                    int? customerAssistantType = dr.Field<short?>("TypOpiekuna");
                     DataTable ca = getCustomerAssistant(customerAssistantId, customerAssistantType);
 
                     if (ca != null && ca.Rows.Count > 0)
@@ -482,8 +482,7 @@ namespace RalvoNex
             using (AdtOdbc2 adt = new AdtOdbc2())
             {
                 adt.connect(ServerName, UserID, Password, Database, TrustedConnection);
-                var query = sqlText.ToString();
-                return adt.getDataTable(query);
+                return adt.getDataTable(sqlText.ToString());
             }
 
         }
@@ -519,8 +518,7 @@ namespace RalvoNex
             using (AdtOdbc2 adt = new AdtOdbc2())
             {
                 adt.connect(ServerName, UserID, Password, Database, TrustedConnection);
-                var query = sqlText.ToString();
-                return adt.getDataTable(query);
+                return adt.getDataTable(sqlText.ToString());
             }
         }
     }

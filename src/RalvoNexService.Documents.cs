@@ -276,9 +276,7 @@ AND BZp_Rozliczono<>0 AND BZp_DataDok <= GETDATE()  GROUP BY BZp_Kwota, BZp_BzpI
                 DataTable atrTable = odbc.getDataTable(query);
                 if (atrTable != null && atrTable.Rows.Count > 0)
                 {
-                    var t = atrTable.AsEnumerable().Select(dr => new KeyValuePair<string, string>(dr.Field<string>("DAt_Kod"), dr.Field<string>("DAt_WartoscTxt"))).ToList();
-
-                    return t;
+                    return atrTable.AsEnumerable().Select(dr => new KeyValuePair<string, string>(dr.Field<string>("DAt_Kod"), dr.Field<string>("DAt_WartoscTxt"))).ToList();
                 }
                 else
                     return null;
@@ -308,8 +306,7 @@ AND BZp_Rozliczono<>0 AND BZp_DataDok <= GETDATE()  GROUP BY BZp_Kwota, BZp_BzpI
                 DataTable atrTable = odbc.getDataTable(query);
                 if (atrTable != null && atrTable.Rows.Count > 0)
                 {
-                    var t = atrTable.AsEnumerable().Select(dr => new KeyValuePair<string, string>(dr.Field<string>("TrA_Kod"), dr.Field<string>("TrA_Wartosc"))).ToList();
-                    return t;
+                    return atrTable.AsEnumerable().Select(dr => new KeyValuePair<string, string>(dr.Field<string>("TrA_Kod"), dr.Field<string>("TrA_Wartosc"))).ToList();
                 }
                 else
                     return null;
@@ -375,12 +372,11 @@ AND BZp_Rozliczono<>0 AND BZp_DataDok <= GETDATE()  GROUP BY BZp_Kwota, BZp_BzpI
             using (AdtOdbc2 odbc = new AdtOdbc2())
             {
                 odbc.connect(this.ServerName, this.UserID, this.Password, this.Database, this.TrustedConnection, "{SQL Server}");
-                var t = odbc.getDataTable(query);
+                DataTable fsIdTable = odbc.getDataTable(query);
 
-                if (t != null && t.Rows.Count > 0)
+                if (fsIdTable != null && fsIdTable.Rows.Count > 0)
                 {
-                    var fsIdTable = t.Rows[0].Field<int?>("TrN_FaId");
-                    return fsIdTable;
+                    return fsIdTable.Rows[0].Field<int?>("TrN_FaId");
                 }
             }
             return null;

@@ -286,8 +286,7 @@ WHERE
                 if (result != null && result.Rows.Count > 0)
                 {
                     // dzielenie na pliki xml
-                    DataTable resultPartialCopy = new DataTable();
-                    resultPartialCopy = result.Clone();
+                    DataTable resultPartialCopy = result.Clone();
                     XDocument doc = new XDocument();
                     int xmlSplitIter = 0;
 

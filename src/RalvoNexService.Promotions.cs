@@ -122,7 +122,7 @@ namespace RalvoNex
                             promotionArticle.Article = ArticleIdentification;
                             promotionArticle.Value = promotionRow.Field<decimal>("Rab_Rabat");
                             promotionArticle.Currency = promotionRow.Field<string>("Rab_Waluta");
-                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2 ? true : false;
+                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2;
                             promotionArticle.ForeignId = promotionRow.Field<int>("Rab_RabId");
                             promotionArticle.Type = 1; // 1 - rabat procent, 2 - rabat wartość, 3 - cena
 
@@ -148,7 +148,7 @@ namespace RalvoNex
                             promotionArticle.Article = ArticleIdentification;
                             promotionArticle.Value = promotionRow.Field<decimal>("Rab_Rabat");
                             promotionArticle.Currency = promotionRow.Field<string>("Rab_Waluta");
-                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2 ? true : false;
+                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2;
                             promotionArticle.ForeignId = promotionRow.Field<int>("Rab_RabId");
                             promotionArticle.Type = 1; // 1 - rabat procent, 2 - rabat wartość, 3 - cena
 
@@ -175,7 +175,7 @@ namespace RalvoNex
                             promotionArticle.CategoryId = promotionRow.Field<int>("Rab_TwrId");
                             promotionArticle.Value = promotionRow.Field<decimal>("Rab_Rabat");
                             promotionArticle.Currency = promotionRow.Field<string>("Rab_Waluta");
-                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2 ? true : false;
+                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2;
                             promotionArticle.ForeignId = promotionRow.Field<int>("Rab_RabId");
                             promotionArticle.Type = 1; // 1 - rabat procent, 2 - rabat wartość, 3 - cena
 
@@ -201,7 +201,7 @@ namespace RalvoNex
                             promotionArticle.Article = ArticleIdentification;
                             promotionArticle.Value = promotionRow.Field<decimal>("Rab_Rabat");
                             promotionArticle.Currency = promotionRow.Field<string>("Rab_Waluta");
-                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2 ? true : false;
+                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2;
                             promotionArticle.ForeignId = promotionRow.Field<int>("Rab_RabId");
                             promotionArticle.Type = 1; // 1 - rabat procent, 2 - rabat wartość, 3 - cena
 
@@ -228,7 +228,7 @@ namespace RalvoNex
                             promotionArticle.CategoryId = promotionRow.Field<int>("Rab_TwrId");
                             promotionArticle.Value = promotionRow.Field<decimal>("Rab_Rabat");
                             promotionArticle.Currency = promotionRow.Field<string>("Rab_Waluta");
-                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2 ? true : false;
+                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2;
                             promotionArticle.ForeignId = promotionRow.Field<int>("Rab_RabId");
                             promotionArticle.Type = 1; // 1 - rabat procent, 2 - rabat wartość, 3 - cena
 
@@ -254,7 +254,7 @@ namespace RalvoNex
                             promotionArticle.Article = ArticleIdentification;
                             promotionArticle.Value = promotionRow.Field<decimal>("Rab_Rabat");
                             promotionArticle.Currency = promotionRow.Field<string>("Rab_Waluta");
-                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2 ? true : false;
+                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2;
                             promotionArticle.ForeignId = promotionRow.Field<int>("Rab_RabId");
                             promotionArticle.Type = 1; // 1 - rabat procent, 2 - rabat wartość, 3 - cena
 
@@ -282,7 +282,7 @@ namespace RalvoNex
                             promotionArticle.CategoryId = promotionRow.Field<int>("Rab_TwrId");
                             promotionArticle.Value = promotionRow.Field<decimal>("Rab_Rabat");
                             promotionArticle.Currency = promotionRow.Field<string>("Rab_Waluta");
-                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2 ? true : false;
+                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2;
                             promotionArticle.ForeignId = promotionRow.Field<int>("Rab_RabId");
                             promotionArticle.Type = 1; // 1 - rabat procent, 2 - rabat wartość, 3 - cena
 
@@ -308,7 +308,7 @@ namespace RalvoNex
                             promotionArticle.Article = ArticleIdentification;
                             promotionArticle.Value = promotionRow.Field<decimal>("Rab_Rabat");
                             promotionArticle.Currency = promotionRow.Field<string>("Rab_Waluta");
-                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2 ? true : false;
+                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2;
                             promotionArticle.ForeignId = promotionRow.Field<int>("Rab_RabId");
                             promotionArticle.Type = 1; // 1 - rabat procent, 2 - rabat wartość, 3 - cena
 
@@ -336,7 +336,7 @@ namespace RalvoNex
                             promotionArticle.Article = ArticleIdentification;
                             promotionArticle.Value = promotionRow.Field<decimal>("Rab_Cena");
                             promotionArticle.Currency = promotionRow.Field<string>("Rab_Waluta");
-                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2 ? true : false;
+                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2;
                             promotionArticle.ForeignId = promotionRow.Field<int>("Rab_RabId");
                             promotionArticle.Type = 3; // 1 - rabat procent, 2 - rabat wartość, 3 - cena
 
@@ -362,7 +362,7 @@ namespace RalvoNex
                             promotionArticle.Article = ArticleIdentification;
                             promotionArticle.Value = promotionRow.Field<decimal>("Rab_Cena");
                             promotionArticle.Currency = promotionRow.Field<string>("Rab_Waluta");
-                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2 ? true : false;
+                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2;
                             promotionArticle.ForeignId = promotionRow.Field<int>("Rab_RabId");
                             promotionArticle.Type = 3; // 1 - rabat procent, 2 - rabat wartość, 3 - cena
 
@@ -388,7 +388,7 @@ namespace RalvoNex
                             promotionArticle.Article = ArticleIdentification;
                             promotionArticle.Value = promotionRow.Field<decimal>("Rab_Cena");
                             promotionArticle.Currency = promotionRow.Field<string>("Rab_Waluta");
-                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2 ? true : false;
+                            promotionArticle.NetGrossFlag = promotionRow.Field<byte>("Rab_TypCenyNB") == 2;
                             promotionArticle.ForeignId = promotionRow.Field<int>("Rab_RabId");
                             promotionArticle.Type = 3; // 1 - rabat procent, 2 - rabat wartość, 3 - cena
 

@@ -327,7 +327,7 @@ namespace RalvoNex
                 if (dataTable != null)
                 {
 
-                    return dataTable.AsEnumerable().Select(dr => dr).ToDictionary(a => a.Field<int>(0), b => b.Field<decimal>(1));
+                    return dataTable.AsEnumerable().ToDictionary(a => a.Field<int>(0), b => b.Field<decimal>(1));
                 }
 
                 return null;

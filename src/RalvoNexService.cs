@@ -42,7 +42,7 @@ namespace RalvoNex
                 try
                 {
                     dtfn.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
-                    return (int?)dtfn.getDataTable(sql).Rows[0].Field<int?>(0);
+                    return dtfn.getDataTable(sql).Rows[0].Field<int?>(0);
                 }
                 finally
                 {
@@ -59,7 +59,7 @@ namespace RalvoNex
                 try
                 {
                     dtfn.connect(ServerName, UserID, Password, Database, TrustedConnection, "{SQL Server}");
-                    return (int?)dtfn.getDataTable(sql).Rows[0].Field<int?>(0);
+                    return dtfn.getDataTable(sql).Rows[0].Field<int?>(0);
                 }
                 finally
                 {

@@ -729,7 +729,7 @@ namespace RalvoNex
             string stringValue = getConfigValueString(config, key);
             if (!string.IsNullOrWhiteSpace(stringValue))
             {
-                newListValue = stringValue.Split(';').OfType<string>().ToList();
+                newListValue = stringValue.Split(';').ToList();
             }
             return newListValue;
         }
@@ -842,7 +842,7 @@ namespace RalvoNex
             var result = config.Document.Descendants("endpoint").Where(p => p.Parent.Name == "client").Single();
             if (result != null)
             {
-                return ((XAttribute)result.Attribute(attribute)).Value;
+                return result.Attribute(attribute).Value;
             }
             else
             {
@@ -894,7 +894,7 @@ namespace RalvoNex
             var doc = config.Document.Descendants("endpoint").Where(p => p.Parent.Name == "client").Single();
             if (doc != null)
             {
-                ((XAttribute)doc.Attribute(attribute)).Value = newValue;
+                doc.Attribute(attribute).Value = newValue;
             }
         }
 
