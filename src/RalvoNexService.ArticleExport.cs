@@ -481,9 +481,10 @@ namespace RalvoNex
                                 xmlFilesCount++;
                                 string saveAS = Path.Combine(dir, nameWithoutExtension + "_" + xmlFilesCount.ToString() + ex);
 
-                                StreamWriter fs = new StreamWriter(saveAS, false, new UTF8Encoding(false));
-                                xmlDoc.Save(fs);
-                                fs.Close();
+                                using (StreamWriter fs = new StreamWriter(saveAS, false, new UTF8Encoding(false)))
+                                {
+                                    xmlDoc.Save(fs);
+                                }
 
                                 xmlDoc = new XDocument(new XDeclaration("1.0", "utf-8", null));
                                 offer = new XElement("offer");
@@ -502,9 +503,10 @@ namespace RalvoNex
                         xmlFilesCount++;
                         string saveAS = Path.Combine(dir, nameWithoutExtension + "_" + xmlFilesCount.ToString() + ex);
 
-                        StreamWriter fs = new StreamWriter(saveAS, false, new UTF8Encoding(false));
-                        xmlDoc.Save(fs);
-                        fs.Close();
+                        using (StreamWriter fs = new StreamWriter(saveAS, false, new UTF8Encoding(false)))
+                        {
+                            xmlDoc.Save(fs);
+                        }
                         Console.WriteLine(saveAS);
                     }
 
@@ -544,12 +546,16 @@ namespace RalvoNex
             {
                 try
                 {
-                    XmlConvert.VerifyName(c.ToString());
+                    XmlConvert.VerifyNCName(xmlNodeSpChar + c.ToString());
                 }
                 catch (Exception)
                 {
                     res = res.Replace(c, xmlNodeSpChar);
                 }
+            }
+            if (res.Length > 0 && !XmlConvert.IsStartNCNameChar(res[0]))
+            {
+                res = xmlNodeSpChar + res.Substring(1);
             }
             return res;
         }

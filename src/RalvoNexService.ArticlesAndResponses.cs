@@ -475,8 +475,8 @@ on PRE_ETADkmIdFunkcja = DKM_DkmId and DKM_Rodzaj = 2 ");
                 else
                 {
                     DoN_DoNID = null;
-                    Knt_Kod = dt.Rows[0][1].ToString();
-                    NumerPelny = dt.Rows[0][0].ToString();
+                    Knt_Kod = dt.Rows.Count > 0 ? dt.Rows[0][1].ToString() : null;
+                    NumerPelny = dt.Rows.Count > 0 ? dt.Rows[0][0].ToString() : null;
                 }
             }
         }

@@ -501,7 +501,7 @@ namespace RalvoNex
                 sqlText.Append("and TrN_Bufor in (0,1) and ");
             else
                 sqlText.AppendFormat("and TrN_Bufor in ({0}) and ", status);
-            sqlText.AppendFormat("trn_datadok between cast('{0}' as date) and cast('{1}' as date) ", from, to);
+            sqlText.AppendFormat("trn_datadok between cast('{0:yyyy-MM-dd}' as date) and cast('{1:yyyy-MM-dd}' as date) ", from, to);
             sqlText.Append("group by TrN_TrNID, TrN_NumerPelny, TrN_Bufor, Trn_DataDok, Trn_RazemNetto, knt_nazwa1, Knt_Kod ");
             switch(condition)
             {

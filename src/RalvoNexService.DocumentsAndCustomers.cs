@@ -304,9 +304,10 @@ WHERE
                                 doc = DataTableToCustomerListXml(resultPartialCopy);
                                 resultPartialCopy.Clear();
 
-                                StreamWriter sw = new StreamWriter(Path.Combine(path, fileNameOnly + "_" + fileIter + extension), false, new UTF8Encoding(false));
-                                doc.Save(sw);
-                                sw.Close();
+                                using (StreamWriter sw = new StreamWriter(Path.Combine(path, fileNameOnly + "_" + fileIter + extension), false, new UTF8Encoding(false)))
+                                {
+                                    doc.Save(sw);
+                                }
 
                                 xmlSplitIter = 0;
                             }
@@ -318,9 +319,10 @@ WHERE
                         fileIter++;
 
                         doc = DataTableToCustomerListXml(resultPartialCopy);
-                        StreamWriter sw = new StreamWriter(Path.Combine(path, fileNameOnly + "_" + fileIter + extension), false, new UTF8Encoding(false));
-                        doc.Save(sw);
-                        sw.Close();
+                        using (StreamWriter sw = new StreamWriter(Path.Combine(path, fileNameOnly + "_" + fileIter + extension), false, new UTF8Encoding(false)))
+                        {
+                            doc.Save(sw);
+                        }
                     }
 
                     Console.WriteLine();

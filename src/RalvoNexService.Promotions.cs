@@ -428,7 +428,7 @@ namespace RalvoNex
                 {
                     System.Console.Out.WriteLine("brak promocji");
                 }
-                logger.Info($"Zapisano poprawnie {promotions.Rows.Count} promocji (czas pracy:{(DateTime.Now - dtStart).TotalMinutes.ToString("0.##")}min)");
+                logger.Info($"Zapisano poprawnie {promotions?.Rows.Count ?? 0} promocji (czas pracy:{(DateTime.Now - dtStart).TotalMinutes.ToString("0.##")}min)");
             }
             catch (Exception ex)
             {

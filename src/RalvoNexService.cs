@@ -110,7 +110,7 @@ namespace RalvoNex
             }
             catch
             {
-                return false;
+                throw;
             }
         }
 
@@ -646,7 +646,7 @@ namespace RalvoNex
                     xdoc.Add(root);
                     Dictionary<int, bool> priceTypeIsNetDic = new Dictionary<int, bool>();
                     Dictionary<int, string> CurrencyDic = new Dictionary<int, string>();
-                    foreach (KeyValuePair<int, string> pt in priceTypeDic)
+                    foreach (KeyValuePair<int, string> pt in priceTypeDic ?? new Dictionary<int, string>())
                     {
                         var typ = tdatIn.AsEnumerable().Where(table => table.Field<int?>("PriceTypeId") == pt.Key).Select(table => table.Field<byte>("TwC_Typ")).FirstOrDefault();
                         if (typ == 1)

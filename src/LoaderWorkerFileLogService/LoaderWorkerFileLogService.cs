@@ -59,6 +59,7 @@ namespace RalvoNex.LoaderWorkerFileLogService
             { 
                 if (hasHandle)
                     mutex?.ReleaseMutex();                
+                mutex?.Dispose();
             }
         }
         public static StatusResult ReadStatusFromFile()
@@ -105,6 +106,7 @@ namespace RalvoNex.LoaderWorkerFileLogService
             {
                 if (hasHandle)
                     mutex?.ReleaseMutex();
+                mutex?.Dispose();
             }
         }        
         public class StatusResult

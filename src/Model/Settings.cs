@@ -199,7 +199,7 @@ namespace RalvoNex
             }
             catch (Exception)
             {
-                Console.WriteLine("SYSTEM", "Błędna konfiugracja LoginAndPass");
+                Console.WriteLine("SYSTEM: Błędna konfiugracja LoginAndPass");
             }
             return result;
         }
@@ -280,6 +280,10 @@ namespace RalvoNex
                     ArticlesXmlMaxItemsCount = settings.ArticlesXmlMaxItemsCount;
                     ArticlePackageOnlyWithAttributeCode = settings.ArticlePackageOnlyWithAttributeCode;
                     ArticleQuantityIsZeroWithoutAttributeCode = settings.ArticleQuantityIsZeroWithoutAttributeCode;
+                    ArticlePackageTempFolder = settings.ArticlePackageTempFolder;
+                    ArticlePackageTimeOutInSec = settings.ArticlePackageTimeOutInSec;
+                    ArticlesQuantityXmlMaxItemsCount = settings.ArticlesQuantityXmlMaxItemsCount;
+                    SaveSqlQuery = settings.SaveSqlQuery;
 
 
                     Modul_KB = settings.Modul_KB;

@@ -130,6 +130,7 @@ namespace RalvoNex.Tests
 
             Assert.Equal(-2, service.getDocumentStatusByFileName("guid", out int status, out string errorMessage));
             Assert.Contains("Odbc", errorMessage);
+            Assert.Throws<System.Data.Odbc.OdbcException>(() => service.invoiceExists(1));
         }
 
         [Theory]
@@ -153,6 +154,7 @@ namespace RalvoNex.Tests
         {
             Assert.Equal("RODZAJ_PRODUKTU_", RalvoNexService.convertToXmlNoodName("RODZAJ PRODUKTU:"));
             Assert.Equal("WAGA", RalvoNexService.convertToXmlNoodName("WAGA"));
+            Assert.Equal("_KOLOR-2.1", RalvoNexService.convertToXmlNoodName("2KOLOR-2.1"));
         }
 
         [Fact]

@@ -87,6 +87,7 @@ namespace RalvoNex.Tests
             settings.SQLServerName = "nowy";
             settings.VersionHash = "wersja2";
             settings.AcceptInvoice = true;
+            settings.ArticlesQuantityXmlMaxItemsCount = 500;
 
             Settings.setSettings(settings);
             Settings.loadSettings();
@@ -94,6 +95,7 @@ namespace RalvoNex.Tests
             Assert.Equal("nowy", Settings.SQLServerName);
             Assert.Equal("wersja2", Settings.VersionHash);
             Assert.True(Settings.AcceptInvoice);
+            Assert.Equal(500, Settings.ArticlesQuantityXmlMaxItemsCount);
 
             settings.SQLServerName = "pominiety";
             Settings.setSettings(settings);
@@ -124,6 +126,19 @@ namespace RalvoNex.Tests
             Assert.Equal(2, Settings.LoginsAndPass.Count);
             Assert.Equal("pass1", Settings.LoginsAndPass["user1"]);
             Assert.Equal("pass2", Settings.LoginsAndPass["user2"]);
+
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                Settings.LoginAndPass = "user1 pass1;user1 pass2";
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Contains("Błędna konfiugracja LoginAndPass", output.ToString());
         }
     }
 }
